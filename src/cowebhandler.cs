@@ -15,7 +15,7 @@ namespace IxroVio
 			//il nome della pagina o gestore richiesto
 
 			string filename=httpcontext.Request.PhysicalPath;
-			string simplename=filename.Substring(filename.LastIndexOf('\\')+1);
+			string simplename=filename.Substring(filename.LastIndexOf(System.IO.Path.DirectorySeparatorChar)+1);
 			string codename=simplename;
 			if (simplename.IndexOf('.')>=0) codename=simplename.Substring(0, simplename.LastIndexOf('.'));
 			

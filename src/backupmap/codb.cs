@@ -279,6 +279,13 @@ namespace IxroVio
 		return(result);
 	}
 		
+	//tipi di messaggio del log (tl_log.type): 1 notifica, 3 eccezione, 10 configurazione
+	public class MSG_TYPE
+	{
+		public const int NOTIFY=1;
+		public const int EXCEPTION=3;
+	}
+
 	static public bool WriteLog(IDbConnection conn, CoWebContext cxt, string msg, int type)
 	{
 		int id=GetANumber(conn, "select max(id_log) from tl_log")+1;

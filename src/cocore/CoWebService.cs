@@ -96,13 +96,13 @@ namespace IxroVio
             // Path per i processi del framework WEB, o per il layout dell'applicazione
             cxt.tmplMain = pagepathname;
             cxt.tmplPath = pathtemplate;
-            if (!cxt.tmplPath.EndsWith ("\\")) cxt.tmplPath += "\\";
+            if (!cxt.tmplPath.EndsWith (Path.DirectorySeparatorChar.ToString())) cxt.tmplPath += Path.DirectorySeparatorChar;
 
             cxt.resLogicalPath = pathresL;
             if (!cxt.resLogicalPath.EndsWith("/")) cxt.resLogicalPath += "/";
 
             cxt.resPhysicalPath = pathresP;
-            if (!cxt.resPhysicalPath.EndsWith ("\\")) cxt.resPhysicalPath += "\\";
+            if (!cxt.resPhysicalPath.EndsWith (Path.DirectorySeparatorChar.ToString())) cxt.resPhysicalPath += Path.DirectorySeparatorChar;
 
 			// Impostazioni del webservice (logging)
 			this.logLevel = logginglevel;
@@ -277,9 +277,9 @@ namespace IxroVio
             string cName = String.Empty;
 			if (cxt.tmplPath != null)	// rel path
                 cName += cxt.tmplPath;
-            if (!cName.EndsWith ("\\"))
-                cName += "\\";
-            cName += filename;
+            if (!cName.EndsWith (Path.DirectorySeparatorChar.ToString()))
+                cName += Path.DirectorySeparatorChar;
+            cName += filename.Replace('\\', Path.DirectorySeparatorChar);
 
             return cName;
         }

@@ -20,7 +20,7 @@ public class CoWebServer {
    //===========================================================================
       started=DateTime.Now;
       string syspath=System.Environment.SystemDirectory;
-      DirectoryInfo dir=new DirectoryInfo(syspath);
+      DirectoryInfo dir=new DirectoryInfo(syspath.Length>0?syspath:Path.GetPathRoot(Environment.CurrentDirectory));
 
       try {
          Assembly myAssembly=Assembly.GetExecutingAssembly();

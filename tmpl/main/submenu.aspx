@@ -1,0 +1,1 @@
+<%?submenu?main\submenu.xsl%>
