@@ -1009,10 +1009,39 @@ namespace IxroVio
 			------------------------------------------------------------------------
 		*/
 		private static bool exec_link( IDbConnection conn, CoWebContext cxt )
-		{
-			cxt.ErrorDefault("Funzione di LINK doc-erz non ancora implementata");
-			cxt.Write("template","doc\\????message.aspx");
-			return false;	// ***ERROR-RETURN
+		{	// check required fields
+			int id_doc = cxt.ReadNumber("id_doc");
+			int id_erz = cxt.ReadNumber("id_erz");
+			if( CoDb.GetANumber(conn,"SELECT id_doc FROM td_doc WHERE id_doc="+id_doc) == 0 )
+			{
+				cxt.ErrorDefault("Il Documento specificato e' inesistente");
+				return false;	// ***ERROR-RETURN
+			}
+			// the erz must exist and belong to the current unt
+			int iTmp = CoDb.GetANumber(conn,"SELECT id_unt FROM tp_erz WHERE id_erz="+id_erz);
+			if( iTmp == 0 )
+			{
+				cxt.ErrorDefault("Erogazione specificata inesistente!");
+				return false;	// ***ERROR-RETURN
+			}
+			if( cxt.session.id_unt != iTmp )
+			{
+				cxt.ErrorDefault("L'erogazione non puo' essere modificata da questo contesto!");
+				return false;	// ***ERROR-RETURN
+			}
+			// check the link is not already there
+			if( CoDb.Exists(conn,"SELECT id_doc FROM td_docerz WHERE id_doc="+id_doc+" and id_erz="+id_erz) )
+			{
+				cxt.ErrorDefault("Il documento e' gia' collegato a questa erogazione!");
+				return false;	// ***ERROR-RETURN
+			}
+			IDbCommand cmd = conn.CreateCommand();
+			cmd.CommandText = "INSERT INTO td_docerz (id_doc,id_erz) VALUES ("+id_doc+","+id_erz+")";
+			cmd.ExecuteNonQuery();
+			cxt.Write("appmessage","Il documento numero "+id_doc+" e' ora collegato all'erogazione numero "+id_erz+"!");
+			// Back to page erz::edit
+			cxt.Write("id_erz",id_erz);
+			return CoAppErz.exec_edit( conn, cxt );
 		}	// END: Exec link
 
 		/*	------------------------------------------------------------------------

@@ -200,7 +200,7 @@ namespace IxroVio
 		IDataReader r=cmd.ExecuteReader();
 		if(r.Read())
 			if(!r.IsDBNull(0))
-				result=r.GetInt32(0);
+				result=Convert.ToInt32(r.GetValue(0));
 		r.Close();
 		return(result);
 	}

@@ -50,6 +50,49 @@ private static bool exec_menu(IDbConnection conn, CoWebContext cxt) {
 //==============================================================================
 private static bool exec_ioop_run(IDbConnection conn, CoWebContext cxt) {
 //------------------------------------------------------------------------------
+   int i,j,id_ioop;
+   string q,h,ds_ioop;
+   IDbCommand cmd=conn.CreateCommand();
+
+   id_ioop=cxt.ReadNumber("id_ioop");
+   q="SELECT ds_ioop, value FROM tx_ioop WHERE id_ioop="+id_ioop;
+   q+=" and (id_unt is null or id_unt="+cxt.session.id_unt+") and id_pro>="+cxt.session.id_pro;
+   cmd.CommandText=q;
+   IDataReader reader=cmd.ExecuteReader();
+   if(!reader.Read()) {
+      reader.Close();
+      cxt.ErrorDefault("L'operazione "+id_ioop+" non e' eseguibile in questo contesto!");
+      return(false);
+   }
+   ds_ioop=reader.IsDBNull(0)?"":reader.GetString(0);
+   q=reader.IsDBNull(1)?"":reader.GetString(1);
+   reader.Close();
+   if(q.Length==0) {
+      cxt.ErrorDefault("L'operazione "+ds_ioop+" non ha un'istruzione da eseguire!");
+      return(false);
+   }
+
+   cmd.CommandText=q;
+   reader=cmd.ExecuteReader();
+   h=string.Empty;
+   if(reader.FieldCount>0) {
+      h="<tr class='reverse'><td>#</td>";
+      for(j=0; j<reader.FieldCount; j++) h+="<td>"+HttpUtility.HtmlEncode(reader.GetName(j))+"</td>";
+      h+="</tr>\n";
+      for(i=0; reader.Read() && i<250; i++) {
+         h+="<tr class='"+(i%2==0?"p":"d")+"'><td>"+(i+1)+"</td>";
+         for(j=0; j<reader.FieldCount; j++) h+="<td>"+(reader.IsDBNull(j)?"":HttpUtility.HtmlEncode(reader[j].ToString()))+"</td>";
+         h+="</tr>\n";
+      }
+      cxt.Write("esito",i+" righe lette");
+   }
+   else cxt.Write("esito",reader.RecordsAffected+" righe modificate");
+   reader.Close();
+
+   cxt.Write("ds_ioop",ds_ioop);
+   cxt.Write("list_table",h);
+   cxt.Write("page","Esecuzione dell'operazione");
+   cxt.Write("template","xio\\ioopresult.aspx");
    return(true);
 }
 

@@ -67,7 +67,7 @@ static bool exec_look(IDbConnection conn,CoWebContext cxt){
 	case "atterb":
 	 	ssql="SELECT	DISTINCT a.id_att, a.ds_att"
 			 +" FROM tp_att a, tp_erb e"
-	 	     +" WHERE e.id_att=a.id_att and e.id_unt="+cxt.session.id_unt+" and e.id_ris="+cxt.session.id_ris
+	 	     +" WHERE e.id_att=a.id_att and e.id_unt="+cxt.session.id_unt+" and e.id_ris="+cxt.session.id_ris+" and a.ds_att LIKE ?"
 			 +" ORDER BY ds_att"
 			 ;
 		break;
@@ -190,7 +190,7 @@ static bool exec_lookelem(IDbConnection conn,CoWebContext cxt){
 	}
 	if(ssql.Length==0){
 		ssql= "SELECT	id_elem, ds_value, cd_value, nota FROM td_elem WHERE id_tab=" + id_tab;
-		ssql+= " and cd_value LIKE ? and ds_value LIKE ? ORDER BY ds_value";
+		ssql+= " and cd_value LIKE ? and (ds_value LIKE ? or ds_value LIKE ?) ORDER BY ds_value";
 	}
 	
 	cmd=conn.CreateCommand();

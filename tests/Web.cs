@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Odbc;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace IxroVio.Tests
+{
+	/// <summary>Un utente con il suo browser: accede con il servizio sostitutivo e invia i form del programma.</summary>
+	public class Web
+	{
+		public static readonly string Url = Environment.GetEnvironmentVariable("IXROVIO_URL") ?? "http://127.0.0.1:8080/";
+		public const string Admin = "RSSMRA80A01H501U";
+		readonly HttpClient http;
+
+		public Web(string codicefiscale = Admin)
+		{
+			http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Url) };
+			Send(new HttpRequestMessage(HttpMethod.Post, "stubs/login.aspx") {
+				Content = new FormUrlEncodedContent(new Dictionary<string, string> { { "nome", "Prova" }, { "codicefiscale", codicefiscale } }) });
+		}
+
+		string Send(HttpRequestMessage req)
+		{
+			HttpResponseMessage res = http.SendAsync(req).Result;
+			return res.Content.ReadAsStringAsync().Result;
+		}
+
+		/// <summary>Invia il form del programma con _tag, _prm e i campi "nome=valore"; un campo "@nome=file:testo" e' un file.</summary>
+		public string Post(string tag, string prm, params string[] fields)
+		{
+			MultipartFormDataContent form = new MultipartFormDataContent();
+			form.Add(new StringContent(tag), "_tag");
+			form.Add(new StringContent(prm), "_prm");
+			foreach (string f in fields)
+			{
+				int i = f.IndexOf('=');
+				string name = f.Substring(0, i), value = f.Substring(i + 1);
+				if (name.StartsWith("@"))
+				{
+					int j = value.IndexOf(':');
+					form.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(value.Substring(j + 1))), name.Substring(1), value.Substring(0, j));
+				}
+				else form.Add(new StringContent(value), name);
+			}
+			return Send(new HttpRequestMessage(HttpMethod.Post, "ixrovio.aspx") { Content = form });
+		}
+
+		public string Get(string path) { return Send(new HttpRequestMessage(HttpMethod.Get, path)); }
+
+		/// <summary>Il messaggio d'errore della pagina, vuoto se non ce n'e'.</summary>
+		public static string Error(string page)
+		{
+			Match m = Regex.Match(page, "<p class=\"err\">(.*?)</p>", RegexOptions.Singleline);
+			return m.Success ? m.Groups[1].Value.Trim() : "";
+		}
+
+		/// <summary>Il primo valore letto dal database dell'applicazione.</summary>
+		public static object Db(string sql)
+		{
+			using (OdbcConnection conn = new OdbcConnection("Driver={MariaDB Unicode};Server=localhost;Database=ixrovio;User=ixrovio;Password=ixrovio;"))
+			{
+				conn.Open();
+				OdbcCommand cmd = conn.CreateCommand();
+				cmd.CommandText = sql;
+				object o = cmd.ExecuteScalar();
+				return o is DBNull ? null : o;
+			}
+		}
+
+		public static int Number(string sql) { return Convert.ToInt32(Db(sql) ?? 0); }
+	}
+}

@@ -1,0 +1,4 @@
+<%!look\lookpage.aspx!head%>
+<%!look\lookpage.aspx!mask%>
+<table><%look_table%></table>
+<%!look\lookpage.aspx!foot%>

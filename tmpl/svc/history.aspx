@@ -1,0 +1,2 @@
+<h3><%nominativo%></h3>
+<table><%history_table%></table>

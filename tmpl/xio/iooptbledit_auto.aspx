@@ -1,0 +1,1 @@
+<%!cfg\cfgtbledit_auto.aspx%>
