@@ -73,5 +73,31 @@ namespace IxroVio.Tests
 		}
 
 		public static int Number(string sql) { return Convert.ToInt32(Db(sql) ?? 0); }
+
+		static int seq;
+		/// <summary>Un codice fiscale nuovo a ogni chiamata.</summary>
+		public static string NewCf() { return "PRV" + (DateTime.Now.Ticks / 1000 % 1000000000000L * 10 + seq++ % 10).ToString("D13"); }
+
+		/// <summary>Un paziente nuovo inserito dal form dell'anagrafe; ne rende l'id.</summary>
+		public int NewPatient(string cognome)
+		{
+			string cf = NewCf();
+			Post("ana", "save", "codicefiscale=" + cf, "cognome=" + cognome, "nome=PROVA", "sesso=F", "dt_nascita=02/03/1990");
+			return Number("SELECT id_ana FROM ta_ana WHERE codicefiscale='" + cf + "'");
+		}
+
+		/// <summary>Un utente del dominio 1, nell'unita' e nella risorsa 1, con il profilo dato in ogni applicazione.</summary>
+		public static Web WithProfile(int pro)
+		{
+			string cf = NewCf();
+			int ana = Number("SELECT MAX(id_ana) FROM ta_ana") + 1, ute = Number("SELECT MAX(id_ute) FROM ts_ute") + 1;
+			Db("INSERT INTO ta_ana (id_ana,cognome,nome,sesso,dt_nascita,codicefiscale) VALUES (" + ana + ",'UTENTE','PROFILO','M','1970-01-01','" + cf + "')");
+			Db("INSERT INTO ta_anadom VALUES (" + ana + ",1)");
+			Db("INSERT INTO ts_ute (id_ute,id_ana,id_dom) VALUES (" + ute + "," + ana + ",1)");
+			Db("INSERT INTO ts_uteunt VALUES (" + ute + ",1," + pro + ")");
+			Db("INSERT INTO ts_uteris VALUES (" + ute + ",1," + pro + ")");
+			Db("INSERT INTO ts_auth SELECT " + ute + ", id_app, " + pro + " FROM ts_app");
+			return new Web(cf);
+		}
 	}
 }
