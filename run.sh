@@ -11,7 +11,7 @@ FCGI=${IXROVIO_FCGI_PORT:-9000}
 RUN=$ROOT/.run
 
 install() {
-  local pkgs="mono-devel mono-fastcgi-server4 nginx-light mariadb-server odbc-mariadb unixodbc"
+  local pkgs="curl mono-devel mono-fastcgi-server4 nginx-light mariadb-server odbc-mariadb unixodbc"
   dpkg -s $pkgs >/dev/null 2>&1 && return
   apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q $pkgs
 }

@@ -93,7 +93,7 @@ namespace IxroVio.Tests
 			int ana = Number("SELECT MAX(id_ana) FROM ta_ana") + 1, ute = Number("SELECT MAX(id_ute) FROM ts_ute") + 1;
 			Db("INSERT INTO ta_ana (id_ana,cognome,nome,sesso,dt_nascita,codicefiscale) VALUES (" + ana + ",'UTENTE','PROFILO','M','1970-01-01','" + cf + "')");
 			Db("INSERT INTO ta_anadom VALUES (" + ana + ",1)");
-			Db("INSERT INTO ts_ute (id_ute,id_ana,id_dom) VALUES (" + ute + "," + ana + ",1)");
+			Db("INSERT INTO ts_ute (id_ute,id_ana,id_dom,nota) VALUES (" + ute + "," + ana + ",1,'profilo " + pro + "')");
 			Db("INSERT INTO ts_uteunt VALUES (" + ute + ",1," + pro + ")");
 			Db("INSERT INTO ts_uteris VALUES (" + ute + ",1," + pro + ")");
 			Db("INSERT INTO ts_auth SELECT " + ute + ", id_app, " + pro + " FROM ts_app");
