@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # IxroVio: installa, prepara il database, compila, avvia e ferma il programma; esegue i test.
 #   bash run.sh start   installa i pacchetti, carica il database se manca, compila e avvia su http://127.0.0.1:$IXROVIO_PORT/ixrovio.aspx
-#   bash run.sh stop    ferma fastcgi-mono-server4 e nginx avviati da start
+#   bash run.sh stop    ferma fastcgi-mono-server4, nginx e MariaDB, se avviati da questo script
 #   bash run.sh test    come start ma con il database ricaricato, poi i test (dotnet test), poi stop
 set -euo pipefail
 cd "$(dirname "$(readlink -f "$0")")"
@@ -17,7 +17,8 @@ install() {
 }
 
 database() {  # $1=reload: ricrea il database dai file di db/
-  pgrep -x mariadbd >/dev/null || pgrep -x mysqld >/dev/null || service mariadb start
+  mkdir -p "$RUN"
+  pgrep -x mariadbd >/dev/null || pgrep -x mysqld >/dev/null || { service mariadb start && touch "$RUN/mariadb"; }
   for i in $(seq 30); do mysqladmin ping >/dev/null 2>&1 && break; sleep 1; done
   if [ "${1:-}" = reload ] || ! mysql -e "use ixrovio" 2>/dev/null; then
     mysql -e "DROP DATABASE IF EXISTS ixrovio; CREATE DATABASE ixrovio CHARACTER SET utf8mb4;
@@ -31,7 +32,7 @@ build() {
 }
 
 start() {
-  stop
+  halt
   mkdir -p "$RUN/tmp"
   sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" -e "s#@PORT@#$PORT#g" -e "s#@FCGI@#$FCGI#g" host/nginx.conf > "$RUN/nginx.conf"
   setsid fastcgi-mono-server4 /applications=/:"$ROOT" /socket=tcp:127.0.0.1:$FCGI > "$RUN/fastcgi.log" 2>&1 < /dev/null &
@@ -41,10 +42,15 @@ start() {
   echo "IxroVio: http://127.0.0.1:$PORT/ixrovio.aspx"
 }
 
-stop() {
+halt() {  # ferma nginx e fastcgi-mono-server4
   [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
   [ -f "$RUN/fastcgi.pid" ] && kill -- -"$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
   rm -f "$RUN/nginx.pid" "$RUN/fastcgi.pid"
+}
+
+stop() {  # ferma anche MariaDB, se l'ha avviata questo script
+  halt
+  [ -f "$RUN/mariadb" ] && service mariadb stop && rm -f "$RUN/mariadb" || true
 }
 
 case "${1:-start}" in
