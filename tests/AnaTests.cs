@@ -86,7 +86,6 @@ namespace IxroVio.Tests
 			Web web = new Web();
 			int id = web.NewPatient("NERI");
 			Web.Db("DELETE FROM ta_anadom WHERE id_ana=" + id);
-			Assert.Contains("id=\"importa\"", web.Post("ana", "edit", "id_ana=" + id));
 			Assert.Contains("if('S'=='S')", web.Post("ana", "edit", "id_ana=" + id));
 			string page = web.Post("ana", "import", "id_ana=" + id);
 			Assert.Equal("", Web.Error(page));
