@@ -7,16 +7,15 @@ namespace IxroVio.Tests
 		/// <summary>Un rapporto contabile nuovo, con i diritti dell'amministratore; ne rende l'id.</summary>
 		static int NewAccount(Web web, string ds)
 		{
-			web.Post("acm", "rap", "xml=<edit op='insert'><r k=''><f n='ID_RAP'>0</f><f n='DS_RAP'>" + ds + "</f><f n='CD_RAP'>C1</f></r></edit>");
+			web.Post("acm", "rap", Web.Edit("insert", "", "ID_RAP=0", "DS_RAP=" + ds, "CD_RAP=C1"));
 			int rap = Web.Number("SELECT MAX(id_rap) FROM tc_rap");
-			web.Post("acm", "uterap", "xml=<edit op='insert'><r k=''><f n='UTE'>1</f><f n='RAP'>" + rap + "</f><f n='PRO'>1</f></r></edit>");
+			web.Post("acm", "uterap", Web.Edit("insert", "", "UTE=1", "RAP=" + rap, "PRO=1"));
 			return rap;
 		}
 
 		static string Mov(string op, string k, string dt, string importo, string des)
 		{
-			return "xml=<edit op='" + op + "'><r k='" + k + "'><f n='ID_MOV'>" + k + "</f><f n='DT_OPE'>" + dt + "</f><f n='DT_VAL'>" + dt + "</f><f n='IMPORTO'>" + importo
-				+ "</f><f n='CONTO'>CASSA</f><f n='RIF'>r1</f><f n='DES'>" + des + "</f><f n='FL_OK'></f></r></edit>";
+			return Web.Edit(op, k, "ID_MOV=" + k, "DT_OPE=" + dt, "DT_VAL=" + dt, "IMPORTO=" + importo, "CONTO=CASSA", "RIF=r1", "DES=" + des, "FL_OK=");
 		}
 
 		[Fact]
@@ -34,7 +33,7 @@ namespace IxroVio.Tests
 			Web web = new Web();
 			int rap = NewAccount(web, "Conto corrente");
 			Assert.Contains("<td title=\"\">Conto corrente</td>", web.Post("acm", "rap"));
-			web.Post("acm", "rap", "xml=<edit op='update'><r k='" + rap + "'><f n='ID_RAP'>" + rap + "</f><f n='DS_RAP'>Conto cassa</f><f n='CD_RAP'>C2</f></r></edit>");
+			web.Post("acm", "rap", Web.Edit("update", "" + rap, "ID_RAP=" + rap, "DS_RAP=Conto cassa", "CD_RAP=C2"));
 			Assert.Equal("Conto cassa", Web.Db("SELECT ds_rap FROM tc_rap WHERE id_rap=" + rap));
 			Assert.Contains("Conto cassa</td>", web.Post("acm", "uterap"));
 			Assert.Equal(1, Web.Number("SELECT id_pro FROM tc_uterap WHERE id_ute=1 and id_rap=" + rap));
@@ -86,7 +85,7 @@ namespace IxroVio.Tests
 	{
 		static string Op(string ds, int pro, string value)
 		{
-			return "xml=<edit op='insert'><r k=''><f n='DS'>" + ds + "</f><f n='UNT'>0</f><f n='PRO'>" + pro + "</f><f n='MODE'>S</f><f n='PARAM'></f><f n='TARGET'></f><f n='VALUE'>" + value + "</f></r></edit>";
+			return Web.Edit("insert", "", "DS=" + ds, "UNT=0", "PRO=" + pro, "MODE=S", "PARAM=", "TARGET=", "VALUE=" + value);
 		}
 
 		[Fact]

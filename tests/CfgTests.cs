@@ -4,13 +4,6 @@ namespace IxroVio.Tests
 {
 	public class CfgTests
 	{
-		static string Edit(string op, string k, params string[] fields)
-		{
-			string x = "xml=<edit op='" + op + "'><r k='" + k + "'>";
-			foreach (string f in fields) { int i = f.IndexOf('='); x += "<f n='" + f.Substring(0, i) + "'>" + f.Substring(i + 1) + "</f>"; }
-			return x + "</r></edit>";
-		}
-
 		[Fact]
 		public void Menus_DependOnTheProfile()
 		{
@@ -30,13 +23,13 @@ namespace IxroVio.Tests
 		public void Unterb_InsertsUpdatesAndDeletesTheServicesOfTheUnit()
 		{
 			Web web = new Web();
-			string page = web.Post("cfg", "unterb", Edit("insert", "", "ATT=2", "TPCTR=SSN", "BRKR=1", "VAL=20", "WTM=5"));
+			string page = web.Post("cfg", "unterb", Web.Edit("insert", "", "ATT=2", "TPCTR=SSN", "BRKR=1", "VAL=20", "WTM=5"));
 			Assert.Contains("Medico cardiologo @ Ambulatorio di Cardiologia", page);
 			int id = Web.Number("SELECT MAX(id_erb) FROM tp_erb");
 			Assert.Contains("<tr class=\"p\" data-k=\"" + id + "\"", page);
-			web.Post("cfg", "unterb", Edit("update", "" + id, "ATT=2", "TPCTR=LP", "BRKR=1", "VAL=25", "WTM=3"));
+			web.Post("cfg", "unterb", Web.Edit("update", "" + id, "ATT=2", "TPCTR=LP", "BRKR=1", "VAL=25", "WTM=3"));
 			Assert.Equal(25, Web.Number("SELECT durata FROM tp_erb WHERE id_erb=" + id));
-			web.Post("cfg", "unterb", Edit("delete", "" + id, "ATT=2", "TPCTR=LP", "BRKR=1", "VAL=25", "WTM=3"));
+			web.Post("cfg", "unterb", Web.Edit("delete", "" + id, "ATT=2", "TPCTR=LP", "BRKR=1", "VAL=25", "WTM=3"));
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM tp_erb WHERE id_erb=" + id));
 		}
 
@@ -45,7 +38,7 @@ namespace IxroVio.Tests
 		{
 			Web web = new Web();
 			Assert.Contains("Operazione richiesta non valida", web.Post("cfg", "dom", "xml=<edit op='insert'>"));
-			Assert.Contains("Operazione richiesta non valida", web.Post("cfg", "dom", Edit("insert", "", "ID_DOM=0", "DS_DOM=Senza codice")));
+			Assert.Contains("Operazione richiesta non valida", web.Post("cfg", "dom", Web.Edit("insert", "", "ID_DOM=0", "DS_DOM=Senza codice")));
 		}
 
 		[Fact]
@@ -53,11 +46,11 @@ namespace IxroVio.Tests
 		{
 			Web web = new Web();
 			int tpdoc = DocTests.NewType(web, "Tipo della unita");
-			string page = web.Post("cfg", "untdcb", Edit("insert", "", "TPD=" + tpdoc, "ATT=1"));
+			string page = web.Post("cfg", "untdcb", Web.Edit("insert", "", "TPD=" + tpdoc, "ATT=1"));
 			Assert.Contains("Inserimento effettuato", page);
 			int id = Web.Number("SELECT MAX(id_dcb) FROM td_dcb");
 			Assert.Contains("<td data-id=\"1\" title=\"\">1</td><td title=\"\">Visita cardiologica</td>", page.Replace("<td title=\"\" data-id=\"1\">", "<td data-id=\"1\" title=\"\">"));
-			web.Post("cfg", "untdcb", Edit("delete", "" + id, "TPD=" + tpdoc, "ATT=1"));
+			web.Post("cfg", "untdcb", Web.Edit("delete", "" + id, "TPD=" + tpdoc, "ATT=1"));
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM td_dcb WHERE id_dcb=" + id));
 		}
 
@@ -65,11 +58,11 @@ namespace IxroVio.Tests
 		public void Dom_InsertsUpdatesAndDeletesADomain()
 		{
 			Web web = new Web();
-			web.Post("cfg", "dom", Edit("insert", "", "ID_DOM=7", "DS_DOM=Dominio sette"));
+			web.Post("cfg", "dom", Web.Edit("insert", "", "ID_DOM=7", "DS_DOM=Dominio sette"));
 			Assert.Equal("Dominio sette", Web.Db("SELECT ds_dom FROM ts_dom WHERE id_dom=7"));
-			web.Post("cfg", "dom", Edit("update", "7", "ID_DOM=7", "DS_DOM=Dominio 7"));
+			web.Post("cfg", "dom", Web.Edit("update", "7", "ID_DOM=7", "DS_DOM=Dominio 7"));
 			Assert.Equal("Dominio 7", Web.Db("SELECT ds_dom FROM ts_dom WHERE id_dom=7"));
-			web.Post("cfg", "dom", Edit("delete", "7", "ID_DOM=7", "DS_DOM="));
+			web.Post("cfg", "dom", Web.Edit("delete", "7", "ID_DOM=7", "DS_DOM="));
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM ts_dom WHERE id_dom=7"));
 		}
 
@@ -78,12 +71,12 @@ namespace IxroVio.Tests
 		{
 			Web web = new Web();
 			int ana = web.NewPatient("NUOVOUTENTE");
-			string page = web.Post("cfg", "ute", "dom=1", Edit("insert", "", "ID_ANA=" + ana, "NOTA=nuovo"));
+			string page = web.Post("cfg", "ute", "dom=1", Web.Edit("insert", "", "ID_ANA=" + ana, "NOTA=nuovo"));
 			Assert.Contains("NUOVOUTENTE PROVA", page);
 			int ute = Web.Number("SELECT id_ute FROM ts_ute WHERE id_ana=" + ana);
-			web.Post("cfg", "ute", Edit("update", "" + ute, "ID_ANA=" + ana, "NOTA=cambiata"));
+			web.Post("cfg", "ute", Web.Edit("update", "" + ute, "ID_ANA=" + ana, "NOTA=cambiata"));
 			Assert.Equal("cambiata", Web.Db("SELECT nota FROM ts_ute WHERE id_ute=" + ute));
-			web.Post("cfg", "ute", Edit("delete", "" + ute, "ID_ANA=" + ana, "NOTA="));
+			web.Post("cfg", "ute", Web.Edit("delete", "" + ute, "ID_ANA=" + ana, "NOTA="));
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM ts_ute WHERE id_ute=" + ute));
 		}
 
@@ -91,10 +84,10 @@ namespace IxroVio.Tests
 		public void Unt_InsertsAndUpdatesAUnit()
 		{
 			Web web = new Web();
-			string page = web.Post("cfg", "unt", Edit("insert", "", "ID_UNT=0", "DS_UNT=Radiologia", "CD_UNT=RAD", "TG_TPUNT=AMB", "ID_GER=1", "IND=", "TEL=", "EM="));
+			string page = web.Post("cfg", "unt", Web.Edit("insert", "", "ID_UNT=0", "DS_UNT=Radiologia", "CD_UNT=RAD", "TG_TPUNT=AMB", "ID_GER=1", "IND=", "TEL=", "EM="));
 			Assert.Contains("<td title=\"\">Radiologia</td>", page);
 			int id = Web.Number("SELECT MAX(id_unt) FROM ts_unt");
-			web.Post("cfg", "unt", Edit("update", "" + id, "ID_UNT=" + id, "DS_UNT=Radiologia", "CD_UNT=RX", "TG_TPUNT=AMB", "ID_GER=1", "IND=Via Po", "TEL=", "EM="));
+			web.Post("cfg", "unt", Web.Edit("update", "" + id, "ID_UNT=" + id, "DS_UNT=Radiologia", "CD_UNT=RX", "TG_TPUNT=AMB", "ID_GER=1", "IND=Via Po", "TEL=", "EM="));
 			Assert.Equal("RX", Web.Db("SELECT cd_unt FROM ts_unt WHERE id_unt=" + id));
 			Assert.Contains("Radiologia</option>", web.Post("info", "main", "id_unt=1"));
 		}
@@ -103,7 +96,7 @@ namespace IxroVio.Tests
 		public void Ris_InsertsAResource()
 		{
 			Web web = new Web();
-			web.Post("cfg", "ris", Edit("insert", "", "ID_RIS=0", "DS_RIS=Infermiere", "CD_RIS=INF"));
+			web.Post("cfg", "ris", Web.Edit("insert", "", "ID_RIS=0", "DS_RIS=Infermiere", "CD_RIS=INF"));
 			Assert.Equal("INF", Web.Db("SELECT cd_ris FROM ts_ris WHERE ds_ris='Infermiere'"));
 		}
 
@@ -111,17 +104,17 @@ namespace IxroVio.Tests
 		public void Untris_Uteris_Uteunt_ManageTheAssociations()
 		{
 			Web web = new Web();
-			web.Post("cfg", "ris", Edit("insert", "", "ID_RIS=0", "DS_RIS=Tecnico", "CD_RIS=TEC"));
+			web.Post("cfg", "ris", Web.Edit("insert", "", "ID_RIS=0", "DS_RIS=Tecnico", "CD_RIS=TEC"));
 			int ris = Web.Number("SELECT MAX(id_ris) FROM ts_ris");
-			web.Post("cfg", "untris", Edit("insert", "", "UNT=1", "RIS=" + ris, "PRO=3"));
+			web.Post("cfg", "untris", Web.Edit("insert", "", "UNT=1", "RIS=" + ris, "PRO=3"));
 			Assert.Equal(3, Web.Number("SELECT id_pro FROM ts_untris WHERE id_unt=1 and id_ris=" + ris));
-			web.Post("cfg", "untris", Edit("update", "1:" + ris, "UNT=1", "RIS=" + ris, "PRO=2"));
+			web.Post("cfg", "untris", Web.Edit("update", "1:" + ris, "UNT=1", "RIS=" + ris, "PRO=2"));
 			Assert.Equal(2, Web.Number("SELECT id_pro FROM ts_untris WHERE id_unt=1 and id_ris=" + ris));
-			web.Post("cfg", "uteris", Edit("insert", "", "UTE=1", "RIS=" + ris, "PRO=2"));
+			web.Post("cfg", "uteris", Web.Edit("insert", "", "UTE=1", "RIS=" + ris, "PRO=2"));
 			Assert.Contains("Tecnico</option>", web.Post("welcome", ""));
-			web.Post("cfg", "uteris", Edit("delete", "1:" + ris, "UTE=1", "RIS=" + ris, "PRO=2"));
+			web.Post("cfg", "uteris", Web.Edit("delete", "1:" + ris, "UTE=1", "RIS=" + ris, "PRO=2"));
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM ts_uteris WHERE id_ute=1 and id_ris=" + ris));
-			web.Post("cfg", "uteunt", Edit("update", "1:1", "UTE=1", "UNT=1", "PRO=1"));
+			web.Post("cfg", "uteunt", Web.Edit("update", "1:1", "UTE=1", "UNT=1", "PRO=1"));
 			Assert.Contains("<td data-id=\"1\"", web.Post("cfg", "uteunt").Replace("title=\"\" data-id", "data-id"));
 		}
 
@@ -134,9 +127,9 @@ namespace IxroVio.Tests
 			Assert.Contains("RSSMRA80A01H501U", page);
 			Web other = Web.WithProfile(3);
 			int ute = Web.Number("SELECT MAX(id_ute) FROM ts_ute");
-			web.Post("cfg", "uteauth", "id_ute=" + ute, Edit("delete", ute + ":60", "APP=60", "PRO=3"));
+			web.Post("cfg", "uteauth", "id_ute=" + ute, Web.Edit("delete", ute + ":60", "APP=60", "PRO=3"));
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM ts_auth WHERE id_app=60 and id_ute=" + ute));
-			page = web.Post("cfg", "uteauth", "id_ute=" + ute, Edit("update", ute + ":55", "APP=55", "PRO=4"));
+			page = web.Post("cfg", "uteauth", "id_ute=" + ute, Web.Edit("update", ute + ":55", "APP=55", "PRO=4"));
 			Assert.Contains("<h3>PROFILO UTENTE</h3>", page);
 			Assert.Equal(4, Web.Number("SELECT id_pro FROM ts_auth WHERE id_app=55 and id_ute=" + ute));
 			Assert.Contains("Codice Utente Non Specificato", Web.Error(web.Post("cfg", "uteauth")));

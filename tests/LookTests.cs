@@ -48,8 +48,8 @@ namespace IxroVio.Tests
 		{
 			Web web = new Web();
 			int tpdoc = DocTests.NewType(web, "Tipo per la ricerca");
-			web.Post("cfg", "untdcb", "xml=<edit op='insert'><r k=''><f n='TPD'>" + tpdoc + "</f><f n='ATT'></f></r></edit>");
-			web.Post("cfg", "untdcb", "xml=<edit op='insert'><r k=''><f n='TPD'>" + tpdoc + "</f><f n='ATT'>2</f></r></edit>");
+			web.Post("cfg", "untdcb", Web.Edit("insert", "", "TPD=" + tpdoc, "ATT="));
+			web.Post("cfg", "untdcb", Web.Edit("insert", "", "TPD=" + tpdoc, "ATT=2"));
 			Assert.Contains("lfOk(_" + tpdoc + ")'>Tipo per la ricerca</a>", web.Post("look", "dcbf"));
 			Assert.Contains("lfOk(_" + tpdoc + ")'>Tipo per la ricerca</a>", web.Post("look", "dcbe", "id_att=2"));
 			Assert.DoesNotContain("Tipo per la ricerca", web.Post("look", "dcbe", "id_att=1"));

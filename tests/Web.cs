@@ -50,6 +50,14 @@ namespace IxroVio.Tests
 			return Send(new HttpRequestMessage(HttpMethod.Post, "ixrovio.aspx") { Content = form });
 		}
 
+		/// <summary>Il campo xml delle schermate a tabella: &lt;edit op&gt;&lt;r k&gt;&lt;f n='CAMPO'&gt;valore&lt;/f&gt;...</summary>
+		public static string Edit(string op, string k, params string[] fields)
+		{
+			string x = "xml=<edit op='" + op + "'><r k='" + k + "'>";
+			foreach (string f in fields) { int i = f.IndexOf('='); x += "<f n='" + f.Substring(0, i) + "'>" + f.Substring(i + 1) + "</f>"; }
+			return x + "</r></edit>";
+		}
+
 		public string Get(string path) { return Send(new HttpRequestMessage(HttpMethod.Get, path)); }
 
 		/// <summary>Il messaggio d'errore della pagina, vuoto se non ce n'e'.</summary>
