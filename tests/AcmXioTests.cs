@@ -77,6 +77,7 @@ namespace IxroVio.Tests
 			Assert.Equal(3, Web.Number("SELECT count(*) FROM tc_mov WHERE id_rap=" + rap));
 			Assert.Equal(1480.25, (double)Web.Db("SELECT sum(importo) FROM tc_mov WHERE id_rap=" + rap), 2);
 			Assert.Contains("value=\"01/04/2026\"", page);
+			Assert.Contains("Selezionare un file da caricare!", web.Post("acm", "load", "rap=" + rap, "@csv=:"));
 			Assert.Contains("Formato del file non valido", web.Post("acm", "load", "rap=" + rap, "@csv=altro.csv:una;riga\n"));
 		}
 	}

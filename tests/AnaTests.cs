@@ -76,6 +76,7 @@ namespace IxroVio.Tests
 			Web.Db("INSERT INTO ta_anadom VALUES (" + id + ",2)");
 			page = web.Post("ana", "save", "codicefiscale=" + cf, "cognome=BIANCHI", "nome=PROVA", "sesso=F", "dt_nascita=02/03/1990");
 			Assert.Equal("", Web.Error(page));
+			Assert.Contains("name=\"id_ana\" value=\"" + id + "\"", page);
 			Assert.Equal(1, Web.Number("SELECT count(*) FROM ta_anadom WHERE id_dom=1 and id_ana=" + id));
 			Assert.Equal(1, Web.Number("SELECT count(*) FROM ta_ana WHERE codicefiscale='" + cf + "'"));
 		}

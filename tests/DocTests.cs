@@ -108,19 +108,25 @@ namespace IxroVio.Tests
 		}
 
 		[Fact]
-		public void Del_AnnulsThenDeletesWithTheAttachments()
+		public void Del_AnnulsThenDeletesALinkedDocumentWithTheAttachments()
 		{
 			Web web = new Web();
 			int fas;
 			int id = NewDoc(web, out fas);
-			Assert.Contains("solo ad un SUPERUSER", Web.Error(Web.WithProfile(3).Post("doc", "del", "id_doc=" + id, "id_fas=" + fas)));
-			Assert.Contains("non correttamente specificato", Web.Error(web.Post("doc", "del", "id_doc=" + id)));
-			string page = web.Post("doc", "del", "id_doc=" + id, "id_fas=" + fas);
+			web.Post("erz", "save", "id_ana=" + Web.Number("SELECT id_ana FROM td_fas WHERE id_fas=" + fas), "id_att=1");
+			int erz = Web.Number("SELECT MAX(id_erz) FROM tp_erz");
+			web.Post("doc", "link", "id_doc=" + id, "id_erz=" + erz);
+			Assert.Contains("solo ad un SUPERUSER", Web.Error(Web.WithProfile(3).Post("doc", "del", "id_doc=" + id, "id_fas=" + fas, "id_erz=" + erz)));
+			Assert.Contains("non correttamente specificato", Web.Error(web.Post("doc", "del", "id_doc=" + id, "id_fas=" + fas)));
+			string page = web.Post("doc", "show", "id_doc=" + id, "id_fas=" + fas);
+			Assert.Contains("name=\"id_fas\" value=\"" + fas + "\"/><input type=\"hidden\" name=\"id_erz\" value=\"" + erz + "\"", page);
+			page = web.Post("doc", "del", "id_doc=" + id, "id_fas=" + fas, "id_erz=" + erz);
 			Assert.Contains("e' stato annullato", page);
 			Assert.Equal("A", Web.Db("SELECT fl_stato FROM td_doc WHERE id_doc=" + id));
-			page = web.Post("doc", "del", "id_doc=" + id, "id_fas=" + fas);
+			page = web.Post("doc", "del", "id_doc=" + id, "id_fas=" + fas, "id_erz=" + erz);
 			Assert.Contains("e' stato cancellato con 1 file allegati", page);
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM td_doc WHERE id_doc=" + id));
+			Assert.Equal(0, Web.Number("SELECT count(*) FROM td_docfas WHERE id_doc=" + id) + Web.Number("SELECT count(*) FROM td_docerz WHERE id_doc=" + id));
 			Assert.NotEqual("contenuto allegato", web.Get("res/a_" + id + "_1_foto.txt"));
 		}
 
@@ -150,8 +156,12 @@ namespace IxroVio.Tests
 			Assert.Contains("Referto di prova</a>", page);
 			Assert.Equal(1, Web.Number("SELECT count(*) FROM td_docerz WHERE id_doc=" + id + " and id_erz=" + erz));
 			Assert.Contains("gia' collegato", Web.Error(web.Post("doc", "link", "id_doc=" + id, "id_erz=" + erz)));
-			Web.Db("UPDATE tp_erz SET id_unt=2 WHERE id_erz=" + erz);
+			web.Post("erz", "save", "id_ana=" + web.NewPatient("ALTRO"), "id_att=1");
+			Assert.Contains("o di un altro assistito", Web.Error(web.Post("doc", "link", "id_doc=" + id, "id_erz=" + Web.Number("SELECT MAX(id_erz) FROM tp_erz"))));
 			Web.Db("DELETE FROM td_docerz WHERE id_erz=" + erz);
+			Web.Db("UPDATE td_fas SET id_unt=2 WHERE id_fas=" + fas);
+			Assert.Contains("di un'altra unita'", Web.Error(web.Post("doc", "link", "id_doc=" + id, "id_erz=" + erz)));
+			Web.Db("UPDATE tp_erz SET id_unt=2 WHERE id_erz=" + erz);
 			Assert.Contains("non puo' essere modificata da questo contesto", Web.Error(web.Post("doc", "link", "id_doc=" + id, "id_erz=" + erz)));
 			Assert.Contains("inesistente", Web.Error(web.Post("doc", "link", "id_doc=99999", "id_erz=" + erz)));
 		}

@@ -11,6 +11,7 @@ namespace IxroVio.Tests
 			string page = web.Get("ixrovio.aspx?_tag=look&_prm=comres&fid=id_comres&fds=ds_comres&look_mask=MIL");
 			Assert.Contains("onClick='lfOk(_2)'>MILANO</a>", page);
 			Assert.DoesNotContain("ROMA", page);
+			Assert.Contains("<h3>Comuni di residenza</h3>", page);
 			Assert.Contains("getElementById('id_comres')", page);
 			Assert.Contains("lfOk(_1)'>ROMA</a>", web.Post("look", "comdom", "look_mask=RO"));
 			Assert.Contains("lfOk(_1)'>ROSSI MARIO</a>", web.Post("look", "ana", "look_mask=ROSSI M"));

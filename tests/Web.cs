@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -43,7 +44,9 @@ namespace IxroVio.Tests
 				if (name.StartsWith("@"))
 				{
 					int j = value.IndexOf(':');
-					form.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(value.Substring(j + 1))), name.Substring(1), value.Substring(0, j));
+					ByteArrayContent file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(value.Substring(j + 1)));
+					file.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"" + name.Substring(1) + "\"", FileName = "\"" + value.Substring(0, j) + "\"" };
+					form.Add(file);
 				}
 				else form.Add(new StringContent(value), name);
 			}

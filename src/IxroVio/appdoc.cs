@@ -1035,6 +1035,14 @@ namespace IxroVio
 				cxt.ErrorDefault("Il documento e' gia' collegato a questa erogazione!");
 				return false;	// ***ERROR-RETURN
 			}
+			// the document's own fascicolo/erogazione must be of the current unt and of the patient of the erz
+			string sOther = " and (x.id_unt<>"+cxt.session.id_unt+" or x.id_ana<>"+CoDb.GetANumber(conn,"SELECT id_ana FROM tp_erz WHERE id_erz="+id_erz)+")";
+			if( CoDb.Exists(conn,"SELECT x.id_fas FROM td_docfas d, td_fas x WHERE d.id_doc="+id_doc+" and d.id_fas=x.id_fas"+sOther)
+			 || CoDb.Exists(conn,"SELECT x.id_erz FROM td_docerz d, tp_erz x WHERE d.id_doc="+id_doc+" and d.id_erz=x.id_erz"+sOther) )
+			{
+				cxt.ErrorDefault("Il documento appartiene ad un fascicolo/erogazione di un'altra unita' o di un altro assistito!");
+				return false;	// ***ERROR-RETURN
+			}
 			IDbCommand cmd = conn.CreateCommand();
 			cmd.CommandText = "INSERT INTO td_docerz (id_doc,id_erz) VALUES ("+id_doc+","+id_erz+")";
 			cmd.ExecuteNonQuery();
@@ -1060,6 +1068,9 @@ namespace IxroVio
 				cxt.ErrorDefault("Codice Documento non specificato!");
 				return false;	// ***ERROR-RETURN
 			}
+			// the page carries the document's own fascicolo/erogazione, as exec_del requires them
+			cxt.Write("id_erz",CoDb.GetANumber(conn,"SELECT id_erz from td_docerz WHERE id_doc="+id_doc));
+			cxt.Write("id_fas",CoDb.GetANumber(conn,"SELECT id_fas from td_docfas WHERE id_doc="+id_doc));
 			int id_tmplt = cxt.ReadNumber("id_tmplt");
 			// Find the document type for the list of available templates
 			sqlstr  = "SELECT td.id_tmplt FROM td_doc d, td_tpdoc td";

@@ -74,7 +74,7 @@ private static bool exec_load(IDbConnection conn, CoWebContext cxt) {
 //  Legge un file CSV da caricare come movimenti
 // ---------------------------------------------------------
     if (rap == 0) {}
-    else if (cxt.req.Files.Count != 1) cxt.Write("info", "Selezionare un file da caricare!");
+    else if (cxt.all.Count != 1) cxt.Write("info", "Selezionare un file da caricare!");
     else {
         char[] rs = new char[]{';'};
         char[] qs = new char[]{'"'};

@@ -338,7 +338,7 @@ namespace IxroVio
 	{
 		string result=string.Empty;
 		if(id<=0) return(string.Empty);
-		if(tag.Length!=3) return(string.Empty);
+		if(tag.Length!=3 && tag!="op") return(string.Empty);
 		switch(tag)
 		{
 			case "ana": result="SELECT "+opConcat(dbtype, "cognome", "nome")+" FROM ta_ana WHERE id_ana="+id;break;

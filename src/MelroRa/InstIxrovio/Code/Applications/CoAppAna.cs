@@ -426,6 +426,7 @@ namespace IxroVio
 		    		}
 		    		_cmd.CommandText="INSERT INTO ta_anadom (id_ana, id_dom) VALUES ("+num1+", "+cxt.dom+")";
 		    		_cmd.ExecuteNonQuery();
+		    		cxt.Write("id_ana",num1);
 		    	}
 		    }
 		    if(num1 == 0)
