@@ -29,7 +29,7 @@ INSERT INTO ts_op VALUES
   (103,'Operazioni autorizzate','xio','list',3),(104,'Esecuzione operazione','xio','run',3),
   (400,'Informazioni sui servizi','info','main',4),(401,'Servizi erogabili','info','erbs',4),(402,'Dettaglio del servizio','info','erb',4);
 INSERT INTO ts_dom VALUES (1,'Azienda Sanitaria');
-INSERT INTO ts_unt VALUES (1,'Ambulatorio di Cardiologia','CAR','AMB',1,NULL,'Via Roma 1','06 1234567','cardiologia@asl.example','2020-01-01',NULL);
+INSERT INTO ts_unt VALUES (1,'Ambulatorio di Cardiologia','CAR','AMB',1,0,'Via Roma 1','06 1234567','cardiologia@asl.example','2020-01-01',NULL);
 INSERT INTO ts_ris VALUES (1,'Medico cardiologo','MED',1,'2020-01-01',NULL);
 INSERT INTO tt_provincia VALUES (1,'RM'),(2,'MI');
 INSERT INTO tt_comune VALUES (1,'ROMA','H501',NULL,1),(2,'MILANO','F205',NULL,2);
@@ -53,3 +53,7 @@ INSERT INTO tr_stato VALUES (1,'In attesa','AMB'),(2,'In visita','AMB');
 INSERT INTO tr_regstato VALUES (1,'Accettazione',NULL,1,4),(2,'Chiamata',1,2,3),(3,'Dimissione',2,NULL,3);
 INSERT INTO td_tab VALUES (1,'ESITO','Esito della visita',NULL,NULL);
 INSERT INTO td_elem VALUES (1,1,'N','Normale',NULL),(2,1,'P','Patologico','da controllare');
+INSERT INTO tc_rap VALUES (1,'Cassa e banca dell''ambulatorio','CB',1);
+INSERT INTO tc_uterap VALUES (1,1,1);
+INSERT INTO tc_mov VALUES (1,1,'2026-01-02','2026-01-02',500,'CASSA','F01','Fondo cassa','S'),(1,2,'2026-01-05','2026-01-05',2000,'BANCA','B01','Versamento iniziale','S'),
+  (1,3,'2026-01-12','2026-01-12',-35.5,'CASSA','F02','Materiale di consumo',NULL),(1,4,'2026-01-20','2026-01-21',-120,'BANCA','B02','Canone utenze',NULL);

@@ -78,6 +78,7 @@ namespace IxroVio.Tests
 			string page = web.Post("fas", "edit", "id_fas=" + fas);
 			Assert.Contains("value=\"Primo\"", page);
 			Assert.Contains(">una nota</textarea>", page);
+			Assert.Contains("onclick=\"fSet(frm,'dt_inizio','');fSet(frm,'dt_fine','');fSubmit(frm,'ana','card')\"", page);
 			Assert.Contains("Anagrafica non specificata", Web.Error(web.Post("fas", "edit")));
 		}
 
@@ -125,6 +126,7 @@ namespace IxroVio.Tests
 			page = web.Post("erz", "edit", "id_erz=" + erz);
 			Assert.Contains("name=\"tm_inizio\" value=\"10:15\"", page);
 			Assert.Contains("<option value='2' selected='1'>Libera professione</option>", page);
+			Assert.Contains("onclick=\"fSet(frm,'dt_inizio','');fSet(frm,'dt_fine','');fSubmit(frm,'ana','card')\"", page);
 		}
 
 		[Fact]
@@ -179,6 +181,7 @@ namespace IxroVio.Tests
 			Assert.Contains("Informazioni sui Servizi", page);
 			Assert.Contains("Ambulatorio di Cardiologia</option>", page);
 			Assert.Contains("Diagnostica strumentale</option>", page);
+			Assert.Contains("Ambulatorio di Cardiologia</option>", new Web().Post("info", "main", "id_unt=1"));
 		}
 
 		[Fact]

@@ -15,8 +15,9 @@
 <tr><td>Registrazione</td><td><%.dt_reg%> <%ds_ute%></td></tr>
 </table>
 <p><input type="button" value="Salva" onclick="fSubmit(frm,'erz','save')"/>
-<input type="button" value="Elimina" onclick="if(confirm('Eliminare l\'erogazione?')){fSet(frm,'cmd_delete','1');fSubmit(frm,'erz','save');}"/>
-<input type="button" value="Cartella" onclick="fSubmit(frm,'ana','card')"/></p>
+<input type="button" id="elimina" value="Elimina" style="display:none" onclick="if(confirm('Eliminare l\'erogazione?')){fSet(frm,'cmd_delete','1');fSet(frm,'dt_inizio','');fSet(frm,'dt_fine','');fSubmit(frm,'erz','save');}"/>
+<input type="button" value="Cartella" onclick="fSet(frm,'dt_inizio','');fSet(frm,'dt_fine','');fSubmit(frm,'ana','card')"/></p>
+<script>if(frm.id_erz.value) document.getElementById('elimina').style.display='';</script>
 <h4>Documenti</h4>
 <%?xml_docs?main\docs.xsl%>
 <p>Nuovo documento: <input type="hidden" name="id_tpdoc" id="id_tpdoc"/><input type="text" id="ds_tpdoc" readonly="1"/>
