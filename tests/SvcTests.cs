@@ -181,7 +181,10 @@ namespace IxroVio.Tests
 			Assert.Contains("Informazioni sui Servizi", page);
 			Assert.Contains("Ambulatorio di Cardiologia</option>", page);
 			Assert.Contains("Diagnostica strumentale</option>", page);
-			Assert.Contains("Ambulatorio di Cardiologia</option>", new Web().Post("info", "main", "id_unt=1"));
+			int unt = Web.Number("SELECT MAX(id_unt) FROM ts_unt") + 1;
+			Web.Db("INSERT INTO ts_unt (id_unt,ds_unt,id_dom,id_ger) VALUES (" + unt + ",'Direzione',1,0)");
+			Assert.Contains("Ambulatorio di Cardiologia</option>", new Web().Post("info", "main", "id_unt=" + unt));
+			Web.Db("DELETE FROM ts_unt WHERE id_unt=" + unt);
 		}
 
 		[Fact]
