@@ -177,13 +177,14 @@ namespace IxroVio.Tests
 		[Fact]
 		public void Main_ShowsUnitsAndActivityTypes()
 		{
-			string page = new Web().Post("info", "main");
+			Web web = new Web();
+			string page = web.Post("info", "main");
 			Assert.Contains("Informazioni sui Servizi", page);
 			Assert.Contains("Ambulatorio di Cardiologia</option>", page);
 			Assert.Contains("Diagnostica strumentale</option>", page);
 			int unt = Web.Number("SELECT MAX(id_unt) FROM ts_unt") + 1;
 			Web.Db("INSERT INTO ts_unt (id_unt,ds_unt,id_dom,id_ger) VALUES (" + unt + ",'Direzione',1,0)");
-			Assert.Contains("Ambulatorio di Cardiologia</option>", new Web().Post("info", "main", "id_unt=" + unt));
+			Assert.Contains("Ambulatorio di Cardiologia</option>", web.Post("info", "main", "id_unt=" + unt));
 			Web.Db("DELETE FROM ts_unt WHERE id_unt=" + unt);
 		}
 
