@@ -55,6 +55,10 @@ namespace IxroVio.Tests
 			Assert.Equal(-30.0, (double)Web.Db("SELECT importo FROM tc_mov WHERE id_rap=" + rap + " and id_mov=2"));
 			web.Post("acm", "movs", "rap=" + rap, Mov("delete", "2", "11/03/2026", "-30", "Prelievo"));
 			Assert.Equal(1, Web.Number("SELECT count(*) FROM tc_mov WHERE id_rap=" + rap));
+			Assert.Contains("<td title=\"\">Nota &lt;b&gt; &amp; saldo</td>", web.Post("acm", "movs", "rap=" + rap, Mov("insert", "", "13/03/2026", "0", "Nota &lt;b&gt; &amp; saldo")));
+			page = web.Post("acm", "movs", "rap=" + rap, Web.Edit("insert", "", "ID_MOV=", "DT_OPE=14/03/2026", "DT_VAL=", "IMPORTO=1", "CONTO=CASSA", "RIF=", "DES=Senza valuta", "FL_OK="));
+			Assert.Contains("Operazione richiesta non valida", page);
+			Assert.Equal(0, Web.Number("SELECT count(*) FROM tc_mov WHERE des='Senza valuta'"));
 			page = Web.WithProfile(3).Post("acm", "movs", "rap=" + rap, Mov("insert", "", "12/03/2026", "1", "Abusivo"));
 			Assert.Contains("diritti sufficienti", page);
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM tc_mov WHERE des='Abusivo'"));
@@ -78,6 +82,8 @@ namespace IxroVio.Tests
 			Assert.Equal(1480.25, (double)Web.Db("SELECT sum(importo) FROM tc_mov WHERE id_rap=" + rap), 2);
 			Assert.Contains("value=\"01/04/2026\"", page);
 			Assert.Contains("Selezionare un file da caricare!", web.Post("acm", "load", "rap=" + rap, "@csv=:"));
+			Assert.Contains("diritti sufficienti", Web.WithProfile(3).Post("acm", "load", "rap=" + rap, "@csv=estratto.csv:" + csv.Replace("2026", "2027")));
+			Assert.Equal(3, Web.Number("SELECT count(*) FROM tc_mov WHERE id_rap=" + rap));
 			Assert.Contains("Formato del file non valido", web.Post("acm", "load", "rap=" + rap, "@csv=altro.csv:una;riga\n"));
 		}
 	}
@@ -107,6 +113,9 @@ namespace IxroVio.Tests
 			int id = Web.Number("SELECT MAX(id_ioop) FROM tx_ioop");
 			Assert.Contains("<td title=\"\">Elenco delle attivita</td>", page);
 			Assert.Contains("onclick='X(\"" + id + "\")'", Web.WithProfile(3).Post("xio", "list"));
+			page = web.Post("xio", "ioop", Op("Attivita &lt;b&gt;brevi&lt;/b&gt;", 3, "SELECT id_att FROM tp_att WHERE id_att &lt; 5"));
+			Assert.Contains("<td title=\"\">SELECT id_att FROM tp_att WHERE id_att &lt; 5</td>", page);
+			Assert.Contains("<td>Attivita &lt;b&gt;brevi&lt;/b&gt;</td>", Web.WithProfile(3).Post("xio", "list"));
 			web.Post("xio", "ioop", Op("Solo amministratori", 1, "SELECT 1"));
 			Assert.DoesNotContain("Solo amministratori", Web.WithProfile(3).Post("xio", "list"));
 		}

@@ -18,6 +18,13 @@ namespace IxroVio.Tests
 			string page = new Web().Post("ana", "list", "cognome=ROSS", "sesso=M");
 			Assert.Contains("onclick='X(1)'>ROSSI</a>", page);
 			Assert.Contains("RSSMRA80A01H501U", page);
+			Web web = new Web();
+			string cf = Web.NewCf();
+			web.Post("ana", "save", "codicefiscale=" + cf, "cognome=MARCATO", "nome=<b>N</b>", "sesso=F", "dt_nascita=02/03/1990", "email=a&b@x.it");
+			page = web.Post("ana", "list", "cognome=MARCATO");
+			Assert.Contains("<td>&lt;b&gt;N&lt;/b&gt;</td>", page);
+			Assert.Contains("<td>a&amp;b@x.it</td>", page);
+			Assert.Contains("name=\"nome\" value=\"&lt;b&gt;N&lt;/b&gt;\"", web.Post("ana", "edit", "id_ana=" + Web.Number("SELECT id_ana FROM ta_ana WHERE codicefiscale='" + cf + "'")));
 		}
 
 		[Fact]
@@ -54,6 +61,8 @@ namespace IxroVio.Tests
 			Assert.Contains("Aggiornamento effettuato", page);
 			Assert.Equal("ANNA", Web.Db("SELECT nome FROM ta_ana WHERE id_ana=" + id));
 			Assert.Equal(2, Web.Number("SELECT id_comres FROM ta_ana WHERE id_ana=" + id));
+			web.Post("ana", "save", "id_ana=" + id, "codicefiscale=" + cf, "cognome=VERDI", "nome=ANNA", "sesso=F", "dt_nascita=02/03/1990", "id_comres=2", "telefono=");
+			Assert.Null(Web.Db("SELECT telefono FROM ta_ana WHERE id_ana=" + id));
 		}
 
 		[Fact]

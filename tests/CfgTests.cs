@@ -64,6 +64,8 @@ namespace IxroVio.Tests
 			Assert.Equal("Dominio 7", Web.Db("SELECT ds_dom FROM ts_dom WHERE id_dom=7"));
 			web.Post("cfg", "dom", Web.Edit("delete", "7", "ID_DOM=7", "DS_DOM="));
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM ts_dom WHERE id_dom=7"));
+			Assert.Contains("<td title=\"\">Dominio &amp; otto</td>", web.Post("cfg", "dom", Web.Edit("insert", "", "ID_DOM=8", "DS_DOM=Dominio &amp; otto")));
+			web.Post("cfg", "dom", Web.Edit("delete", "8", "ID_DOM=8", "DS_DOM="));
 		}
 
 		[Fact]
@@ -90,6 +92,8 @@ namespace IxroVio.Tests
 			web.Post("cfg", "unt", Web.Edit("update", "" + id, "ID_UNT=" + id, "DS_UNT=Radiologia", "CD_UNT=RX", "TG_TPUNT=AMB", "ID_GER=1", "IND=Via Po", "TEL=", "EM="));
 			Assert.Equal("RX", Web.Db("SELECT cd_unt FROM ts_unt WHERE id_unt=" + id));
 			Assert.Contains("Radiologia</option>", web.Post("info", "main", "id_unt=1"));
+			web.Post("cfg", "unt", Web.Edit("update", "" + id, "ID_UNT=" + id, "DS_UNT=Radiologia &amp; Eco", "CD_UNT=RX", "TG_TPUNT=AMB", "ID_GER=1", "IND=", "TEL=", "EM="));
+			Assert.Contains("Radiologia &amp; Eco</option>", web.Post("cfg", "untris"));
 		}
 
 		[Fact]
@@ -127,6 +131,12 @@ namespace IxroVio.Tests
 			Assert.Contains("RSSMRA80A01H501U", page);
 			Web other = Web.WithProfile(3);
 			int ute = Web.Number("SELECT MAX(id_ute) FROM ts_ute");
+			Web.Db("UPDATE ts_ute SET nota=NULL WHERE id_ute=" + ute);
+			Web.WithProfile(4);
+			Web.Db("UPDATE ts_ute SET nota='<b>nota</b>' WHERE id_ute=" + Web.Number("SELECT MAX(id_ute) FROM ts_ute"));
+			page = web.Post("cfg", "utes");
+			Assert.Contains("onclick='lfAuth(\"" + ute + "\")'", page);
+			Assert.Contains("<td>&lt;b&gt;nota&lt;/b&gt;</td>", page);
 			web.Post("cfg", "uteauth", "id_ute=" + ute, Web.Edit("delete", ute + ":60", "APP=60", "PRO=3"));
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM ts_auth WHERE id_app=60 and id_ute=" + ute));
 			page = web.Post("cfg", "uteauth", "id_ute=" + ute, Web.Edit("update", ute + ":55", "APP=55", "PRO=4"));

@@ -38,13 +38,16 @@ namespace IxroVio.Tests
 			Web web = new Web();
 			string page = web.Post("doc", "tpdoc");
 			Assert.Contains("Definizione di un nuovo tipo di Documento", page);
-			Assert.Contains("<element name='paziente' title='Paziente' type='param' subtype='des_ana'", page);
+			Assert.Contains("&lt;element name=&#39;paziente&#39; title=&#39;Paziente&#39; type=&#39;param&#39; subtype=&#39;des_ana&#39;", page);
 			Assert.Contains("<option value='ESITO'>Esito della visita</option>", page);
 			int id = NewType(web, "Tipo letto");
 			page = web.Post("doc", "tpdoc", "id_tpdoc=" + id);
 			Assert.Contains("value=\"Tipo letto\"", page);
-			Assert.Contains("context='ESITO'", page);
+			Assert.Contains("context=&#39;ESITO&#39;", page);
 			Assert.Contains("lfClick('" + id + "')\">Tipo letto</a>", page);
+			id = NewType(web, "Tipo <i>marcato</i>");
+			Assert.Contains("lfClick('" + id + "')\">Tipo &lt;i&gt;marcato&lt;/i&gt;</a></td><td>Modulo Tipo &lt;i&gt;marcato&lt;/i&gt;</td>", web.Post("doc", "tpdoc"));
+			Assert.Contains("\">Modulo Tipo &lt;i&gt;marcato&lt;/i&gt;</a>", web.Post("doc", "tmplt"));
 		}
 
 		[Fact]
@@ -60,6 +63,8 @@ namespace IxroVio.Tests
 			Assert.Contains("solo da un ADMINISTRATOR", Web.Error(page));
 			web.Post("doc", "tmplt", "id_tmplt=" + id, "ds_tmplt=Cambiato", "xml=" + Xsl);
 			Assert.Equal("Cambiato", Web.Db("SELECT ds_tmplt FROM td_tmplt WHERE id_tmplt=" + id));
+			web.Post("doc", "tmplt", "id_tmplt=" + id, "ds_tmplt=Cambiato", "xml=" + Xsl.Replace("allegato</a>", "&lt;allegato&gt;</a>"));
+			Assert.Contains("&amp;lt;allegato&amp;gt;", web.Post("doc", "tmplt", "id_tmplt=" + id));
 		}
 
 		[Fact]
@@ -67,11 +72,14 @@ namespace IxroVio.Tests
 		{
 			Web web = new Web();
 			int tpdoc = NewType(web, "Modulo da compilare");
-			web.Post("fas", "save", "id_ana=" + web.NewPatient("MODULO"));
+			int ana = web.NewPatient("MODULO");
+			Web.Db("UPDATE ta_ana SET dt_nascita='" + System.DateTime.Today.AddDays(1).AddYears(-30).ToString("yyyy-MM-dd") + "' WHERE id_ana=" + ana);
+			web.Post("fas", "save", "id_ana=" + ana);
 			int fas = Web.Number("SELECT MAX(id_fas) FROM td_fas");
 			string page = web.Post("doc", "edit_new", "id_fas=" + fas, "id_tpdoc=" + tpdoc);
 			Assert.Contains("<title>IxroVio - Modulo da compilare</title>", page);
 			Assert.Contains("<span id=\"p_des_ana\">MODULO PROVA</span>", page);
+			Assert.Contains("<span id=\"p_eta_ana\">29</span>", page);
 			Assert.Contains("<element name='oggetto' type='string'/>", page);
 			Assert.Contains("name=\"id_fas\" value=\"" + fas + "\"", page);
 			Assert.Contains("target (fascicolo o erogazione)", Web.Error(web.Post("doc", "edit_new", "id_tpdoc=" + tpdoc)));
@@ -91,6 +99,23 @@ namespace IxroVio.Tests
 			Assert.Contains("<p id=\"oggetto\">Controllo</p>", page);
 			Assert.Contains("href=\"res/" + name + "\"", page);
 			Assert.Contains("Referto di prova</a>", web.Post("fas", "edit", "id_fas=" + fas));
+			Web.Db("UPDATE td_doc SET ds_doc='Referto A & B' WHERE id_doc=" + id);
+			Assert.Contains("Referto A &amp; B</a>", web.Post("fas", "edit", "id_fas=" + fas));
+		}
+
+		[Fact]
+		public void Save_KeepsEveryAttachmentInTheResourceFolder()
+		{
+			Web web = new Web();
+			int tpdoc = NewType(web, "Con allegati");
+			web.Post("fas", "save", "id_ana=" + web.NewPatient("ALLEGATI"));
+			int fas = Web.Number("SELECT MAX(id_fas) FROM td_fas");
+			string page = web.Post("doc", "save", "id_fas=" + fas, "id_tpdoc=" + tpdoc, "ds_doc=Due allegati", "dt_doc=05/06/2026", "tm_doc=10:30",
+				"xml=<doc><allegato><immagine file='cartella/foto.txt'/></allegato></doc>", "@f_e1=:", "@f_e3=cartella/foto.txt:allegato in cartella");
+			Assert.Equal("", Web.Error(page));
+			int id = Web.Number("SELECT MAX(id_doc) FROM td_doc");
+			Assert.Contains("file='a_" + id + "_1_foto.txt'", (string)Web.Db("SELECT xml_doc FROM td_doc WHERE id_doc=" + id));
+			Assert.Equal("allegato in cartella", web.Get("res/a_" + id + "_1_foto.txt"));
 		}
 
 		[Fact]
@@ -104,6 +129,10 @@ namespace IxroVio.Tests
 			Assert.Contains("old_cod=\"1\"", page);
 			Assert.Contains("old=\"a_" + id + "_1_foto.txt\"", page);
 			web.Post("doc", "save", "id_doc=" + id, "id_fas=" + fas, "ds_doc=Aggiornato", "dt_doc=06/06/2026", "tm_doc=11:00", "xml=<doc><contenuto><oggetto>Nuovo</oggetto></contenuto></doc>");
+			Assert.Equal("Aggiornato", Web.Db("SELECT ds_doc FROM td_doc WHERE id_doc=" + id));
+			Web.Db("UPDATE td_fas SET id_unt=2 WHERE id_fas=" + fas);
+			page = web.Post("doc", "save", "id_doc=" + id, "id_fas=" + fas, "ds_doc=Altra unita", "dt_doc=06/06/2026", "tm_doc=11:00", "xml=<doc/>");
+			Assert.Contains("unità operativa diversa", Web.Error(page));
 			Assert.Equal("Aggiornato", Web.Db("SELECT ds_doc FROM td_doc WHERE id_doc=" + id));
 		}
 
@@ -140,6 +169,9 @@ namespace IxroVio.Tests
 			Assert.Equal("R", Web.Db("SELECT fl_stato FROM td_doc WHERE id_doc=" + id));
 			Assert.Contains("gia' protetto", Web.Error(web.Post("doc", "status", "id_doc=" + id)));
 			Assert.Contains("protetto da qualsiasi modifica", Web.Error(web.Post("doc", "del", "id_doc=" + id, "id_fas=" + fas)));
+			string page = web.Post("doc", "save", "id_doc=" + id, "id_fas=" + fas, "ds_doc=Cambiato", "dt_doc=06/06/2026", "tm_doc=11:00", "xml=<doc/>");
+			Assert.Contains("protetto da qualsiasi modifica", Web.Error(page));
+			Assert.Equal("Referto di prova", Web.Db("SELECT ds_doc FROM td_doc WHERE id_doc=" + id));
 		}
 
 		[Fact]
@@ -156,6 +188,8 @@ namespace IxroVio.Tests
 			Assert.Contains("Referto di prova</a>", page);
 			Assert.Equal(1, Web.Number("SELECT count(*) FROM td_docerz WHERE id_doc=" + id + " and id_erz=" + erz));
 			Assert.Contains("gia' collegato", Web.Error(web.Post("doc", "link", "id_doc=" + id, "id_erz=" + erz)));
+			Web.Db("UPDATE td_doc SET ds_doc='Referto <i>A</i> & B' WHERE id_doc=" + id);
+			Assert.Contains("Referto &lt;i&gt;A&lt;/i&gt; &amp; B</a>", web.Post("erz", "edit", "id_erz=" + erz));
 			web.Post("erz", "save", "id_ana=" + web.NewPatient("ALTRO"), "id_att=1");
 			Assert.Contains("o di un altro assistito", Web.Error(web.Post("doc", "link", "id_doc=" + id, "id_erz=" + Web.Number("SELECT MAX(id_erz) FROM tp_erz"))));
 			Web.Db("DELETE FROM td_docerz WHERE id_erz=" + erz);

@@ -62,6 +62,13 @@ namespace IxroVio.Tests
 			Assert.Contains("<h3>Erogazioni in corso</h3>", page);
 			Assert.Contains("Elettrocardiogramma</a>", page);
 			Assert.Contains("lfAna(" + id + ")", page);
+			id = web.NewPatient("ELENCHI <i>&</i>");
+			web.Post("fas", "save", "id_ana=" + id, "ds_fas=Cartella <b>A</b> & B");
+			web.Post("erz", "save", "id_ana=" + id, "id_att=2", "dt_inizio=04/03/2026", "tm_inizio=08:00");
+			page = web.Post("svc", "search", "type=fas", "criterio=2", "id_ana=" + id);
+			Assert.Contains("Cartella &lt;b&gt;A&lt;/b&gt; &amp; B</a>", page);
+			Assert.Contains("ELENCHI &lt;i&gt;&amp;&lt;/i&gt; PROVA</a>", page);
+			Assert.Contains("ELENCHI &lt;i&gt;&amp;&lt;/i&gt; PROVA</a>", web.Post("svc", "search", "type=erz", "criterio=1", "id_ana=" + id));
 		}
 	}
 
@@ -78,6 +85,10 @@ namespace IxroVio.Tests
 			string page = web.Post("fas", "edit", "id_fas=" + fas);
 			Assert.Contains("value=\"Primo\"", page);
 			Assert.Contains(">una nota</textarea>", page);
+			web.Post("fas", "save", "id_fas=" + fas, "id_ana=" + id, "ds_fas=Visita \"urgente\"", "nota=</textarea>");
+			page = web.Post("fas", "edit", "id_fas=" + fas);
+			Assert.Contains("value=\"Visita &quot;urgente&quot;\"", page);
+			Assert.Contains(">&lt;/textarea&gt;</textarea>", page);
 			Assert.Contains("onclick=\"fSet(frm,'dt_inizio','');fSet(frm,'dt_fine','');fSubmit(frm,'ana','card')\"", page);
 			Assert.Contains("Anagrafica non specificata", Web.Error(web.Post("fas", "edit")));
 		}
@@ -201,9 +212,16 @@ namespace IxroVio.Tests
 		[Fact]
 		public void Erb_ShowsConditionsAndPrices()
 		{
-			string page = new Web().Post("info", "erb", "id_erb=1");
+			Web web = new Web();
+			string page = web.Post("info", "erb", "id_erb=1");
 			Assert.Contains("<h3>Visita cardiologica</h3>", page);
 			Assert.Contains("<td>Servizio Sanitario Nazionale</td><td>20,66/0</td>", page);
+			Web.Db("INSERT INTO tp_att VALUES (90,'Eco & Doppler',9)");
+			Web.Db("INSERT INTO tp_erb VALUES (90,90,1,1,'SSN',1,30,10)");
+			Assert.Contains(">Eco &amp; Doppler</a>", web.Post("info", "erbs", "id_att=90"));
+			Assert.Contains("<h3>Eco &amp; Doppler</h3>", web.Post("info", "erb", "id_erb=90"));
+			Web.Db("DELETE FROM tp_erb WHERE id_erb=90");
+			Web.Db("DELETE FROM tp_att WHERE id_att=90");
 		}
 	}
 }

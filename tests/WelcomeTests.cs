@@ -22,6 +22,13 @@ namespace IxroVio.Tests
 		}
 
 		[Fact]
+		public void UnknownRequest_IsRefusedShowingItAsText()
+		{
+			string page = new Web().Post("<b>x</b>", "");
+			Assert.Contains("(&lt;b&gt;x&lt;/b&gt;/) non risulta fra quelle autorizzate", Web.Error(page));
+		}
+
+		[Fact]
 		public void Start_OpensTheApplicationWithItsMenuBar()
 		{
 			Web web = new Web();

@@ -162,7 +162,7 @@ namespace IxroVio
        {
         errmsg+="<r k='"+RdWrk.GetInt32(     0)+"'>";
         errmsg+="<f id='"+RdWrk.GetInt32(     1)+"'>"+RdWrk.GetInt32(     1)+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(         2)? "":RdWrk.GetString(      2))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(         2)? "":HttpUtility.HtmlEncode(RdWrk.GetString(      2)))+"</f>";
         cntA=(RdWrk.IsDBNull(                  3)? "":RdWrk.GetString(      3));
         errmsg+="<f id='"+cntA+"'>"+ cntA+"</f>";
         k=(RdWrk.IsDBNull(                     4)? 0:RdWrk.GetInt32(       4));
@@ -293,10 +293,10 @@ namespace IxroVio
         cntA = ""+cmp_att.GetValue(I);
         errmsg+="<f id='"+cntA+"'>"+cntA+"</f><f>";
         try{int k_att = int.Parse(cntA);
-        errmsg+=CoDb.Id2Ds(conn,"att",k_att,cxt.dbType);}catch(Exception) 
+        errmsg+=HttpUtility.HtmlEncode(CoDb.Id2Ds(conn,"att",k_att,cxt.dbType));}catch(Exception) 
         {}errmsg+="</f>";
 
-        errmsg+="<f id='"+(int)k_tpd.GetValue(I)+"'>"+cmp_tpd.GetValue(I)+"</f>";
+        errmsg+="<f id='"+(int)k_tpd.GetValue(I)+"'>"+HttpUtility.HtmlEncode(""+cmp_tpd.GetValue(I))+"</f>";
         errmsg+="</r>";}
         errmsg+="</tbldata>";
        RdWrk.Close();
@@ -381,7 +381,7 @@ namespace IxroVio
        for(I=0;RdWrk.Read() && I<250;I++)
        {errmsg+="<r k='"+RdWrk.GetInt32(0)+"'>";
         errmsg+="<f>"+RdWrk.GetInt32(0)+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(1)? "":RdWrk.GetString(1))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(1)? "":HttpUtility.HtmlEncode(RdWrk.GetString(1)))+"</f>";
         errmsg+="</r>";}
         errmsg+="</tbldata>";
        RdWrk.Close();
@@ -466,8 +466,8 @@ namespace IxroVio
        for(I=0;RdWrk.Read() && I<250;I++)
        {errmsg+="<r k='"+RdWrk.GetInt32(0)+"'>";
         errmsg+="<f id='"+RdWrk.GetInt32(1)+"'>"+RdWrk.GetInt32(1)+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(2)? "":RdWrk.GetString(2))+" "+(RdWrk.IsDBNull(3)? "":RdWrk.GetString(3))+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(4)? "":RdWrk.GetString(4))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(2)? "":HttpUtility.HtmlEncode(RdWrk.GetString(2)))+" "+(RdWrk.IsDBNull(3)? "":HttpUtility.HtmlEncode(RdWrk.GetString(3)))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(4)? "":HttpUtility.HtmlEncode(RdWrk.GetString(4)))+"</f>";
         errmsg+="<f>"+(RdWrk.IsDBNull(5)? "":RdWrk.GetDateTime(5).ToString("dd/MM/yyyy"))+"</f>";
         errmsg+="<f>"+(RdWrk.IsDBNull(6)? "":RdWrk.GetDateTime(6).ToString("dd/MM/yyyy"))+"</f>";
         errmsg+="</r>";}
@@ -591,15 +591,15 @@ namespace IxroVio
        for(I=0;RdWrk.Read() && I<250;I++)
        {errmsg+="<r k='"+RdWrk.GetInt32(0)+"'>";
         errmsg+="<f>"+RdWrk.GetInt32(0)+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(1)? "":RdWrk.GetString(1))+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(2)? "":RdWrk.GetString(2))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(1)? "":HttpUtility.HtmlEncode(RdWrk.GetString(1)))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(2)? "":HttpUtility.HtmlEncode(RdWrk.GetString(2)))+"</f>";
         cntA=(RdWrk.IsDBNull(3)? "":RdWrk.GetString(3));
         errmsg+="<f id='"+cntA+"'>"+cntA+"</f>";
         
         errmsg+="<f>"+(RdWrk.IsDBNull(4)? 0:RdWrk.GetInt32(4))+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(5)? "":RdWrk.GetString(5))+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(6)? "":RdWrk.GetString(6))+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(7)? "":RdWrk.GetString(7))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(5)? "":HttpUtility.HtmlEncode(RdWrk.GetString(5)))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(6)? "":HttpUtility.HtmlEncode(RdWrk.GetString(6)))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(7)? "":HttpUtility.HtmlEncode(RdWrk.GetString(7)))+"</f>";
         
         errmsg+="<f>"+(RdWrk.IsDBNull(8)? "":RdWrk.GetDateTime(8).ToString("dd/MM/yyyy"))+"</f>";
         errmsg+="<f>"+(RdWrk.IsDBNull(9)? "":RdWrk.GetDateTime(9).ToString("dd/MM/yyyy"))+"</f>";
@@ -707,8 +707,8 @@ namespace IxroVio
        for(I=0;RdWrk.Read() && I<250;I++)
        {errmsg+="<r k='"+RdWrk.GetInt32(0)+"'>";
         errmsg+="<f>"+RdWrk.GetInt32(0)+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(1)? "":RdWrk.GetString(1))+"</f>";
-        errmsg+="<f>"+(RdWrk.IsDBNull(2)? "":RdWrk.GetString(2))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(1)? "":HttpUtility.HtmlEncode(RdWrk.GetString(1)))+"</f>";
+        errmsg+="<f>"+(RdWrk.IsDBNull(2)? "":HttpUtility.HtmlEncode(RdWrk.GetString(2)))+"</f>";
         errmsg+="<f>"+(RdWrk.IsDBNull(3)? "":RdWrk.GetDateTime(3).ToString("dd/MM/yyyy"))+"</f>";
         errmsg+="<f>"+(RdWrk.IsDBNull(4)? "":RdWrk.GetDateTime(4).ToString("dd/MM/yyyy"))+"</f>";
         errmsg+="</r>";}
@@ -807,9 +807,9 @@ namespace IxroVio
         id_ris = RdWrk.GetInt32(2);
         id_pro = RdWrk.GetInt32(4);
         errmsg+="<r k='"+id_unt+":"+id_ris+"'>";
-        errmsg+="<f id='"+id_unt+"'>"+(RdWrk.IsDBNull(1)? "":RdWrk.GetString(1))+"</f>";
-        errmsg+="<f id='"+id_ris+"'>"+(RdWrk.IsDBNull(3)? "":RdWrk.GetString(3))+"</f>";
-        errmsg+="<f id='"+id_pro+"'>"+(RdWrk.IsDBNull(5)? "":RdWrk.GetString(5))+"</f>";
+        errmsg+="<f id='"+id_unt+"'>"+(RdWrk.IsDBNull(1)? "":HttpUtility.HtmlEncode(RdWrk.GetString(1)))+"</f>";
+        errmsg+="<f id='"+id_ris+"'>"+(RdWrk.IsDBNull(3)? "":HttpUtility.HtmlEncode(RdWrk.GetString(3)))+"</f>";
+        errmsg+="<f id='"+id_pro+"'>"+(RdWrk.IsDBNull(5)? "":HttpUtility.HtmlEncode(RdWrk.GetString(5)))+"</f>";
         errmsg+="</r>";}
         errmsg+="</tbldata>";
        RdWrk.Close();
@@ -912,9 +912,9 @@ namespace IxroVio
         id_ris = RdWrk.GetInt32(2);
         id_pro = RdWrk.GetInt32(4);
         errmsg+="<r k='"+id_ute+":"+id_ris+"'>";
-        errmsg+="<f id='"+id_ute+"'>"+(RdWrk.IsDBNull(1)? "":RdWrk.GetString(1))+"</f>";
-        errmsg+="<f id='"+id_ris+"'>"+(RdWrk.IsDBNull(3)? "":RdWrk.GetString(3))+"</f>";
-        errmsg+="<f id='"+id_pro+"'>"+(RdWrk.IsDBNull(5)? "":RdWrk.GetString(5))+"</f>";
+        errmsg+="<f id='"+id_ute+"'>"+(RdWrk.IsDBNull(1)? "":HttpUtility.HtmlEncode(RdWrk.GetString(1)))+"</f>";
+        errmsg+="<f id='"+id_ris+"'>"+(RdWrk.IsDBNull(3)? "":HttpUtility.HtmlEncode(RdWrk.GetString(3)))+"</f>";
+        errmsg+="<f id='"+id_pro+"'>"+(RdWrk.IsDBNull(5)? "":HttpUtility.HtmlEncode(RdWrk.GetString(5)))+"</f>";
         errmsg+="</r>";}
         errmsg+="</tbldata>";
        RdWrk.Close();
@@ -1017,9 +1017,9 @@ namespace IxroVio
         id_unt = RdWrk.GetInt32(2);
         id_pro = RdWrk.GetInt32(4);
         errmsg+="<r k='"+id_ute+":"+id_unt+"'>";
-        errmsg+="<f id='"+id_ute+"'>"+(RdWrk.IsDBNull(1)? "":RdWrk.GetString(1))+"</f>";
-        errmsg+="<f id='"+id_unt+"'>"+(RdWrk.IsDBNull(3)? "":RdWrk.GetString(3))+"</f>";
-        errmsg+="<f id='"+id_pro+"'>"+(RdWrk.IsDBNull(5)? "":RdWrk.GetString(5))+"</f>";
+        errmsg+="<f id='"+id_ute+"'>"+(RdWrk.IsDBNull(1)? "":HttpUtility.HtmlEncode(RdWrk.GetString(1)))+"</f>";
+        errmsg+="<f id='"+id_unt+"'>"+(RdWrk.IsDBNull(3)? "":HttpUtility.HtmlEncode(RdWrk.GetString(3)))+"</f>";
+        errmsg+="<f id='"+id_pro+"'>"+(RdWrk.IsDBNull(5)? "":HttpUtility.HtmlEncode(RdWrk.GetString(5)))+"</f>";
         errmsg+="</r>";}
         errmsg+="</tbldata>";
        RdWrk.Close();
@@ -1066,10 +1066,10 @@ namespace IxroVio
          errmsg+="<tr class='"+(I%2 == 0 ? "p":"d") +"'>\n<td>"+(I+1)+"</td>\n";
          errmsg+="<td align='center'><a href='#' title='autorizzazioni utente' onclick='lfAuth(\""+id_ute+"\")'>"+id_ute+"</a></td>\n";
          errmsg+="<td>"+id_ana+"</td>\n";
-         errmsg+="<td><a href='#' title='dettaglio anagrafe' onclick='lfAna(\""+id_ana+"\")'>"+RdWrk.GetString(2)+" "+RdWrk.GetString(3)+"</a></td>\n";
-         errmsg+="<td>"+(RdWrk.IsDBNull(4)? "":RdWrk.GetString(4))+"</td>\n";
-         errmsg+="<td title='"+(RdWrk.IsDBNull(5)? 0:RdWrk.GetInt32(5))+"'>"+(RdWrk.IsDBNull(6)? "":RdWrk.GetString(6))+"</td>\n";
-         errmsg+="<td>"+RdWrk.GetString(7)+"</td>\n</tr>\n";}
+         errmsg+="<td><a href='#' title='dettaglio anagrafe' onclick='lfAna(\""+id_ana+"\")'>"+(RdWrk.IsDBNull(2)? "":HttpUtility.HtmlEncode(RdWrk.GetString(2)))+" "+(RdWrk.IsDBNull(3)? "":HttpUtility.HtmlEncode(RdWrk.GetString(3)))+"</a></td>\n";
+         errmsg+="<td>"+(RdWrk.IsDBNull(4)? "":HttpUtility.HtmlEncode(RdWrk.GetString(4)))+"</td>\n";
+         errmsg+="<td title='"+(RdWrk.IsDBNull(5)? 0:RdWrk.GetInt32(5))+"'>"+(RdWrk.IsDBNull(6)? "":HttpUtility.HtmlEncode(RdWrk.GetString(6)))+"</td>\n";
+         errmsg+="<td>"+(RdWrk.IsDBNull(7)? "":HttpUtility.HtmlEncode(RdWrk.GetString(7)))+"</td>\n</tr>\n";}
         RdWrk.Close();
         cxt.Write("ute_table",errmsg);
         cxt.Write("page","Utenti Abilitati");
@@ -1162,8 +1162,8 @@ namespace IxroVio
         {id_app = RdWrk.GetInt32(0);
          id_pro = RdWrk.GetInt32(1);
          errmsg+="<r k='"+id_ute+":"+id_app+"'>";
-         errmsg+="<f id='"+id_app+"'>"+(RdWrk.IsDBNull(2)? "":RdWrk.GetString(2))+"</f>";
-         errmsg+="<f id='"+id_pro+"'>"+(RdWrk.IsDBNull(3)? "":RdWrk.GetString(3))+"</f>";
+         errmsg+="<f id='"+id_app+"'>"+(RdWrk.IsDBNull(2)? "":HttpUtility.HtmlEncode(RdWrk.GetString(2)))+"</f>";
+         errmsg+="<f id='"+id_pro+"'>"+(RdWrk.IsDBNull(3)? "":HttpUtility.HtmlEncode(RdWrk.GetString(3)))+"</f>";
          errmsg+="</r>";}
          errmsg+="</tbldata>";
         RdWrk.Close();

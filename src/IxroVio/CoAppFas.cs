@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Web;
 
 namespace IxroVio {
 
@@ -33,7 +34,7 @@ namespace IxroVio {
         for(int i=0; (i<100) && rdr.Read(); i++) {
           xml += "<doc id='"+rdr.GetInt32(0)+"' dt='"+rdr.GetDateTime(1).ToString("dd/MM/yyyy")+"'";
           xml += " state='"+(rdr.IsDBNull(2)?"":rdr.GetString(2))+"'>";
-          xml += (rdr.IsDBNull(4)?rdr.GetString(3):rdr.GetString(4)) + "</doc>\n";
+          xml += HttpUtility.HtmlEncode(rdr.IsDBNull(4)?rdr.GetString(3):rdr.GetString(4)) + "</doc>\n";
         }
         rdr.Close();
       }
@@ -75,11 +76,11 @@ namespace IxroVio {
         if (i==0) xml += "<thead class='reverse'><TH>Fascicolo</TH><TH>Inizio</TH><TH>Fine</TH><TH>Paziente</TH></thead>\n";
         xml += "<tr class='"+((i%2==0)?"p":"d")+"'>\n";
         xml += "<td><a title='dettaglio fascicolo' href='javascript:lfFas("+rdr.GetInt32(0)+")'>";
-        xml += (rdr.IsDBNull(1)?"senza nome":rdr.GetString(1)) + "</a></td>\n";
+        xml += (rdr.IsDBNull(1)?"senza nome":HttpUtility.HtmlEncode(rdr.GetString(1))) + "</a></td>\n";
         xml += "<td>"+(rdr.IsDBNull(2)?"":rdr.GetDateTime(2).ToString("ddd dd/MM/yyyy-HH:mm"))+"</td>\n";
         xml += "<td>"+(rdr.IsDBNull(3)?"":rdr.GetDateTime(3).ToString("ddd dd/MM/yyyy-HH:mm"))+"</td>\n";
         xml += "<td><a title='dettaglio anagrafica' href='#' onclick= 'lfAna("+rdr.GetInt32(4)+")'>";
-        xml += (rdr.IsDBNull(5)?"":rdr.GetString(5)) + " " + (rdr.IsDBNull(6)?"":rdr.GetString(6)) + "</a></td>\n</tr>\n";
+        xml += (rdr.IsDBNull(5)?"":HttpUtility.HtmlEncode(rdr.GetString(5))) + " " + (rdr.IsDBNull(6)?"":HttpUtility.HtmlEncode(rdr.GetString(6))) + "</a></td>\n</tr>\n";
       }
       rdr.Close();
       xml += "</table>\n";
@@ -132,9 +133,9 @@ namespace IxroVio {
         cxt.session.id_ana = id_ana;
       }
       cxt.Write("id_fas",id_fas);
-      cxt.Write("ds_fas",ds_fas);
+      cxt.Write("ds_fas",HttpUtility.HtmlEncode(ds_fas));
       cxt.Write("id_ana",id_ana);
-      cxt.Write("nota",nota);
+      cxt.Write("nota",HttpUtility.HtmlEncode(nota));
       if (dt_inizio>DateTime.MinValue) cxt.Write("dt_inizio",dt_inizio.ToString("dd/MM/yyyy"));
       if (dt_fine>DateTime.MinValue) cxt.Write("dt_fine",dt_fine.ToString("dd/MM/yyyy"));
       if (dt_reg>DateTime.MinValue) cxt.Write("dt_reg",dt_reg.ToString("dd/MM/yyyy-HH:mm"));

@@ -1,6 +1,7 @@
 namespace IxroVio {
 using System;
 using System.Data;
+using System.Web;
 public class CoAppSvc {
 
     /** metodo principale del modulo Svc.*/
@@ -44,7 +45,7 @@ public class CoAppSvc {
             return  "<name/>" ;
         }
         string res = "<name id=\'"+id+"\' dtn=\'"+rs.GetDateTime(0).ToString("dd/MM/yyyy")+"\' sex=\'"+rs.GetString(1) +"\'>";
-        res+=(rs.IsDBNull(2)?"":rs.GetString(2))+" "+(rs.IsDBNull(3)?"":rs.GetString(3));
+        res+=(rs.IsDBNull(2)?"":HttpUtility.HtmlEncode(rs.GetString(2)))+" "+(rs.IsDBNull(3)?"":HttpUtility.HtmlEncode(rs.GetString(3)));
         res+="</name>";
         rs.Close();
 
@@ -112,7 +113,7 @@ public class CoAppSvc {
         rs.Close();
 
         // la prima parte dell'xml
-        string xs= "<service><name>"+unt+" ["+tpunt+"]</name>";
+        string xs= "<service><name>"+HttpUtility.HtmlEncode(unt)+" ["+tpunt+"]</name>";
 
         // la parte relativa all'anagrafica e allo stato correnti
         xs+="<current_patient>";

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Data;
+using System.Web;
 using System.Xml;
 using System.Xml.XPath;
 using System.Text;
@@ -381,7 +382,7 @@ namespace IxroVio
 				int ownDom = (reader.IsDBNull(3)? 0 : reader.GetInt32(3));
 				s += "<tr class='"+ ((c%2==0)? "p" : "d") +"'>";
 				s += "<td><a href='#' title='scegli' onClick=\"lfClick('"+id_tpdoc+"')\">"
-					 +ds_tpdoc_loc+"</a></td><td>"+ds_tmplt+"</td><td>"+ownDom+"</td></tr>\n";
+					 +HttpUtility.HtmlEncode(ds_tpdoc_loc)+"</a></td><td>"+HttpUtility.HtmlEncode(ds_tmplt)+"</td><td>"+ownDom+"</td></tr>\n";
 			}
 			reader.Close();
 			cxt.Write("tpdoc_list",s);
@@ -389,6 +390,9 @@ namespace IxroVio
 			sqlstr += " WHERE id_dom IS NULL OR id_dom=0 OR id_dom="+cxt.dom;
 			s = CoDb.MakeOptionList( conn, sqlstr, "", false );
 			cxt.Write("tabs_option_list",s);
+			cxt.Write("page",HttpUtility.HtmlEncode(cxt.Read("page")));
+			cxt.Write("ds_tpdoc",HttpUtility.HtmlEncode(cxt.Read("ds_tpdoc")));
+			cxt.Write("xml",HttpUtility.HtmlEncode(cxt.Read("xml")));
 			// tmpl_panel from doc\doctpd.aspx
 			cxt.Write( "template","doc\\doctpd.aspx" );
 			return true;
@@ -503,10 +507,13 @@ namespace IxroVio
 				int id_dom = (reader.IsDBNull(2)? 0 : reader.GetInt32(2));
 				s += "<tr class='"+ ((c%2==0)? "p" : "d") +"'>";
 				s += "<td><a href='#' title='scegli' onClick=\"lfClick('"+id_tmplt+"')\">"
-					 +ds_tmplt_loc+"</a></td><td>"+id_dom+"</td></tr>\n";
+					 +HttpUtility.HtmlEncode(ds_tmplt_loc)+"</a></td><td>"+id_dom+"</td></tr>\n";
 			}
 			reader.Close();
 			cxt.Write("tmplt_list",s);
+			cxt.Write("page",HttpUtility.HtmlEncode(cxt.Read("page")));
+			cxt.Write("ds_tmplt",HttpUtility.HtmlEncode(cxt.Read("ds_tmplt")));
+			cxt.Write("xml",HttpUtility.HtmlEncode(cxt.Read("xml")));
 			// tmpl_panel from doc\doctmplt.aspx
 			cxt.Write( "template","doc\\doctmplt.aspx" );
 			return true;
@@ -655,13 +662,13 @@ namespace IxroVio
 				}
 			}	// *** select type def ***
 			// write new values into the panel template
-			cxt.Write("ds_tpdoc",ds_tpdoc);
-			cxt.Write("ds_doc",((ds_doc.Length>0)? ds_doc : ds_tpdoc));
+			cxt.Write("ds_tpdoc",HttpUtility.HtmlEncode(ds_tpdoc));
+			cxt.Write("ds_doc",HttpUtility.HtmlEncode((ds_doc.Length>0)? ds_doc : ds_tpdoc));
 			cxt.Write("dt_doc",dt_doc.ToString("dd/MM/yyyy"));
 			cxt.Write("tm_doc",dt_doc.ToString("HH:mm"));
 			cxt.Write("xml_tpdoc",xml_tpdoc);
 			cxt.Write("ds_unt",CoDb.Id2Ds(conn,"unt",id_unt,cxt.dbType));
-			cxt.Write("des_ana",CoDb.Id2Ds(conn,"ana",id_ana,cxt.dbType));
+			cxt.Write("des_ana",HttpUtility.HtmlEncode(CoDb.Id2Ds(conn,"ana",id_ana,cxt.dbType)));
 			// read the associated ANA + DOM/RES residence + general anag.
 			str = CoAppAna.appAnaGet( conn, cxt, id_ana );
 			cxt.Write("xml_ana",str);
@@ -681,9 +688,9 @@ namespace IxroVio
 				DateTime dt_nascita = reader.GetDateTime(0);
 				cxt.Write("sex_ana",(reader.IsDBNull(1)? "" : reader.GetString(1)));
 				cxt.Write("dtn_ana",dt_nascita.ToString("dd/MM/yyyy"));
-				cxt.Write("eta_ana",DateTime.Now.Year-dt_nascita.Year);
-				cxt.Write("ema_ana",(reader.IsDBNull(2)? "" : reader.GetString(2)));
-				cxt.Write("tel_ana",(reader.IsDBNull(3)? "" : reader.GetString(3)));
+				cxt.Write("eta_ana",DateTime.Now.Year-dt_nascita.Year-(DateTime.Today<dt_nascita.Date.AddYears(DateTime.Now.Year-dt_nascita.Year)?1:0));
+				cxt.Write("ema_ana",(reader.IsDBNull(2)? "" : HttpUtility.HtmlEncode(reader.GetString(2))));
+				cxt.Write("tel_ana",(reader.IsDBNull(3)? "" : HttpUtility.HtmlEncode(reader.GetString(3))));
 				// loads address and city
 				string ind = String.Empty;
 				int cap = 0, com = 0;
@@ -710,7 +717,7 @@ namespace IxroVio
 					if( prv.Length > 0 )
 						xml_doc += " ["+prv+"]";
 				}
-				cxt.Write("ind_ana",xml_doc);
+				cxt.Write("ind_ana",HttpUtility.HtmlEncode(xml_doc));
 			}	// readed ANA data
 			cxt.session.id_ana = id_ana;
 			cxt.tmplMain = "doc\\docedit.aspx";
@@ -746,10 +753,24 @@ namespace IxroVio
 				id_doc = CoDb.GetANumber(conn,"SELECT max(id_doc) FROM td_doc") + 1;
 				cxt.Write( "id_doc",id_doc );
 			}
+			else
+			{	// an update, as del and status, only in the document's unit and not on a protected one
+				int iTmp = CoDb.GetANumber(conn,"SELECT id_erz from td_docerz WHERE id_doc="+id_doc);
+				if( iTmp > 0 && !check_op( conn, cxt, "edit_doc_from_unt", CoDb.GetANumber(conn,"SELECT id_unt FROM tp_erz WHERE id_erz="+iTmp) ) )
+					return false;	// ***ERROR-RETURN
+				iTmp = CoDb.GetANumber(conn,"SELECT id_fas from td_docfas WHERE id_doc="+id_doc);
+				if( iTmp > 0 && !check_op( conn, cxt, "edit_doc_from_unt", CoDb.GetANumber(conn,"SELECT id_unt FROM td_fas WHERE id_fas="+iTmp) ) )
+					return false;	// ***ERROR-RETURN
+				if( CoDb.GetAString(conn,"SELECT fl_stato from td_doc WHERE id_doc="+id_doc) == "R" )
+				{
+					cxt.ErrorDefault("Il documento è protetto da qualsiasi modifica!");
+					return false;	// ***ERROR-RETURN
+				}
+			}
 			// Solve the linked RESOURCES key for FILE/ID_DOC
 			for( int c=0; c<cxt.all.Count; c++ )
 			{	// Transforms all the OLD links into CURRENT ones
-				string oldLink = cxt.req.Files[c].FileName;
+				string oldLink = cxt.req.Files[cxt.all.GetKey(c)].FileName;
 				string newLink =  "a_"+id_doc+"_"+(c+1)+"_"+cxt.all.Get(c);
 				cxt.all.Set(cxt.all.GetKey(c),newLink);
 				xml = xml.Replace( oldLink, newLink );

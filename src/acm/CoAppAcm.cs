@@ -73,7 +73,7 @@ private static bool exec_load(IDbConnection conn, CoWebContext cxt) {
 // ---------------------------------------------------------
 //  Legge un file CSV da caricare come movimenti
 // ---------------------------------------------------------
-    if (rap == 0) {}
+    if (rap == 0 || CoDb.GetANumber(conn, "select id_pro from tc_uterap where id_ute="+cxt.uid+" and id_rap="+rap) == 0) {}
     else if (cxt.all.Count != 1) cxt.Write("info", "Selezionare un file da caricare!");
     else {
         char[] rs = new char[]{';'};
@@ -215,10 +215,10 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
         xml += "<f title='"+(re.IsDBNull(2) ? "" : re.GetDateTime(2).ToString("dddd"))+"'>"+(re.IsDBNull(2) ? "" : re.GetDateTime(2).ToString("dd/MM/yyyy"))+"</f>";
         xml += "<f>"+(re.IsDBNull(3) ? "" : re.GetDouble(3).ToString())+"</f>";
         if (!re.IsDBNull(3)) sp += re.GetDouble(3);
-        xml += "<f id='"+(re.IsDBNull(4) ? "" : re.GetString(4))+"'>"+(re.IsDBNull(4) ? "" : re.GetString(4))+"</f>";
-        xml += "<f>"+(re.IsDBNull(5) ? "" : re.GetString(5))+"</f>";
-        xml += "<f>"+(re.IsDBNull(6) ? "" : re.GetString(6))+"</f>";
-        string fl_ok = re.IsDBNull(7) ? "" : re.GetString(7);
+        xml += "<f id='"+(re.IsDBNull(4) ? "" : HttpUtility.HtmlEncode(re.GetString(4)))+"'>"+(re.IsDBNull(4) ? "" : HttpUtility.HtmlEncode(re.GetString(4)))+"</f>";
+        xml += "<f>"+(re.IsDBNull(5) ? "" : HttpUtility.HtmlEncode(re.GetString(5)))+"</f>";
+        xml += "<f>"+(re.IsDBNull(6) ? "" : HttpUtility.HtmlEncode(re.GetString(6)))+"</f>";
+        string fl_ok = re.IsDBNull(7) ? "" : HttpUtility.HtmlEncode(re.GetString(7));
         xml += "<f id='"+fl_ok+"'>"+fl_ok+"</f>";
         xml += "</r>";
     }
@@ -278,11 +278,10 @@ private static bool post_mov(IDbConnection conn, CoWebContext cxt, IDbCommand cm
     if (!iterator.MoveNext()) return false;
     int new_id = CoApp.utString2Number(iterator.Current.Value);
     iterator = navi.Select("/edit/r/f[@n='DT_OPE']");
-    if (!iterator.MoveNext()) return false;
-    DateTime dt_ope = Convert.ToDateTime(iterator.Current.Value);
+    DateTime dt_ope, dt_val;
+    if (!iterator.MoveNext() || !DateTime.TryParse(iterator.Current.Value, out dt_ope)) return false;
     iterator = navi.Select("/edit/r/f[@n='DT_VAL']");
-    if (!iterator.MoveNext()) return false;
-    DateTime dt_val = Convert.ToDateTime(iterator.Current.Value);
+    if (!iterator.MoveNext() || !DateTime.TryParse(iterator.Current.Value, out dt_val)) return false;
     iterator = navi.Select("/edit/r/f[@n='IMPORTO']");
     if (!iterator.MoveNext()) return false;
     double importo = Convert.ToDouble(iterator.Current.Value);
@@ -371,8 +370,8 @@ private static bool exec_rap(IDbConnection conn, CoWebContext cxt) {
     for (ai = 0; re.Read() && ai < 250; ai++) {
         xml += "<r k='"+re.GetInt32(0)+"'>";
         xml += "<f>"+re.GetInt32(0)+"</f>";
-        xml += "<f>"+(re.IsDBNull(1) ? "" : re.GetString(1))+"</f>";
-        xml += "<f>"+(re.IsDBNull(2) ? "" : re.GetString(2))+"</f>";
+        xml += "<f>"+(re.IsDBNull(1) ? "" : HttpUtility.HtmlEncode(re.GetString(1)))+"</f>";
+        xml += "<f>"+(re.IsDBNull(2) ? "" : HttpUtility.HtmlEncode(re.GetString(2)))+"</f>";
         xml += "</r>";
     }
     xml += "</tbldata>";
@@ -493,9 +492,9 @@ private static bool exec_uterap(IDbConnection conn, CoWebContext cxt) {
         id_rap_n = re.GetInt32(2);
         id_pro = re.GetInt32(4);
         xml += "<r k='"+id_ute+":"+id_rap_n+"'>";
-        xml += "<f id='"+id_ute+"'>"+(re.IsDBNull(1) ? "" : re.GetString(1))+"</f>";
-        xml += "<f id='"+id_rap_n+"'>"+(re.IsDBNull(3) ? "" : re.GetString(3))+"</f>";
-        xml += "<f id='"+id_pro+"'>"+(re.IsDBNull(5) ? "" : re.GetString(5))+"</f>";
+        xml += "<f id='"+id_ute+"'>"+(re.IsDBNull(1) ? "" : HttpUtility.HtmlEncode(re.GetString(1)))+"</f>";
+        xml += "<f id='"+id_rap_n+"'>"+(re.IsDBNull(3) ? "" : HttpUtility.HtmlEncode(re.GetString(3)))+"</f>";
+        xml += "<f id='"+id_pro+"'>"+(re.IsDBNull(5) ? "" : HttpUtility.HtmlEncode(re.GetString(5)))+"</f>";
         xml += "</r>";
     }
     xml += "</tbldata>";

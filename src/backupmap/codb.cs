@@ -1,5 +1,6 @@
 using System.Data;
 using System;
+using System.Web;
 using System.Security.Cryptography;
 
 namespace IxroVio
@@ -254,7 +255,7 @@ namespace IxroVio
 			if(r.IsDBNull(0)) continue;
 			result+="<option value='"+r.GetInt32(0)+"'";
 			if(r.GetInt32(0)==sel) result+=" selected='1'";
-			result+=">"+(r.IsDBNull(1)?"":r.GetString(1))+"</option>";
+			result+=">"+(r.IsDBNull(1)?"":HttpUtility.HtmlEncode(r.GetString(1)))+"</option>";
 		}
 		r.Close();
 		return(result);
@@ -271,9 +272,9 @@ namespace IxroVio
 		for(int i=0;(r.Read()&&i<100);i++)
 		{
 			if(r.IsDBNull(0)) continue;
-			result+="<option value='"+r.GetString(0)+"'";
+			result+="<option value='"+HttpUtility.HtmlEncode(r.GetString(0))+"'";
 			if(r.GetString(0)==sel) result+=" selected='1'";
-			result+=">"+(r.IsDBNull(1)?"":r.GetString(1))+"</option>";
+			result+=">"+(r.IsDBNull(1)?"":HttpUtility.HtmlEncode(r.GetString(1)))+"</option>";
 		}
 		r.Close();
 		return(result);

@@ -232,7 +232,7 @@ namespace IxroVio
                 string cLabel = cxt.req.Files.GetKey(i);
                 string cBrwLoad = cxt.req.Files[i].FileName;
                 if (cBrwLoad.Length == 0) continue; // controllo!
-                string cBrwLoad_File = cBrwLoad.Substring(cBrwLoad.LastIndexOf('\\') + 1);
+                string cBrwLoad_File = cBrwLoad.Substring(cBrwLoad.LastIndexOfAny(new char[] {'\\', '/'}) + 1);
 
 				cxt.all.Add (cLabel, cBrwLoad_File);
 				CoDb.WriteLog (conn, cxt, "Allegato [" + cLabel + "] " + cBrwLoad + " --> " + cBrwLoad_File, CoDb.MSG_TYPE.NOTIFY);
@@ -240,10 +240,10 @@ namespace IxroVio
 
             bool retVal = CoApp.Exec(conn, cxt);
             
-			for (int i = 0; i < cxt.all.Count && i < cxt.req.Files.Count; i++)
+			for (int i = 0; i < cxt.req.Files.Count; i++)
             {
                 string cAttachmentName = cxt.all.Get (cxt.req.Files.GetKey(i));
-                if (cAttachmentName.StartsWith("a_"))
+                if (cAttachmentName != null && cAttachmentName.StartsWith("a_"))
                     cxt.req.Files[i].SaveAs (cxt.resPhysicalPath + cAttachmentName);
             }
 
@@ -437,13 +437,13 @@ namespace IxroVio
                             String cNomeSpecial = sNome.Substring(1);
 
                             if (cNomeSpecial == "sid")
-								rprint (cxt.sid);
+								rprint (HttpUtility.HtmlEncode(cxt.sid));
 							else if (cNomeSpecial == "uid")
-								rprint (cxt.uid);
+								rprint (HttpUtility.HtmlEncode(cxt.uid));
 							else if (cNomeSpecial == "tag")
-								rprint (cxt.tag);
+								rprint (HttpUtility.HtmlEncode(cxt.tag));
 							else if (cNomeSpecial == "prm")
-								rprint (cxt.prm);
+								rprint (HttpUtility.HtmlEncode(cxt.prm));
 							else if (cNomeSpecial == "ip")
 								rprint (cxt.ip);
 							else if (cNomeSpecial == "wl")
@@ -499,9 +499,9 @@ namespace IxroVio
 							else if (cNomeSpecial == "dt_exec")
 								rprint (System.DateTime.Now.ToString("dd/MM/yyyy"));
 							else if (cNomeSpecial == "tm_exec")
-								rprint (System.DateTime.Now.ToString("hh:mm:ss"));
+								rprint (System.DateTime.Now.ToString("HH:mm:ss"));
 							else if (cNomeSpecial == "dttm_exec")
-								rprint (System.DateTime.Now.ToString("dd/MM/yyyy-hh:mm"));
+								rprint (System.DateTime.Now.ToString("dd/MM/yyyy-HH:mm"));
 							else
 								rprint ("[Placeholder speciale non identificato : " + sNome + "]");
 

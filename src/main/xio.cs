@@ -64,7 +64,7 @@ private static bool exec_ioop_run(IDbConnection conn, CoWebContext cxt) {
       cxt.ErrorDefault("L'operazione "+id_ioop+" non e' eseguibile in questo contesto!");
       return(false);
    }
-   ds_ioop=reader.IsDBNull(0)?"":reader.GetString(0);
+   ds_ioop=reader.IsDBNull(0)?"":HttpUtility.HtmlEncode(reader.GetString(0));
    q=reader.IsDBNull(1)?"":reader.GetString(1);
    reader.Close();
    if(q.Length==0) {
@@ -207,14 +207,14 @@ private static bool exec_ioop_management(IDbConnection conn, CoWebContext cxt) {
    for(i=0; reader.Read() && i<250; i++) {
       xml+="<r k='"+reader.GetInt32(0)+"'>";
       xml+="<f>"+reader.GetInt32(0)+"</f>";
-      xml+="<f>"+(reader.IsDBNull(1)?"":reader.GetString(1))+"</f>";
+      xml+="<f>"+(reader.IsDBNull(1)?"":HttpUtility.HtmlEncode(reader.GetString(1)))+"</f>";
       if(reader.IsDBNull(2)) xml+="<f id='0'></f>";
-      else xml+="<f id='"+reader.GetInt32(2)+"'>"+reader.GetString(3)+"</f>";
-      xml+="<f id='"+reader.GetInt32(4)+"'>"+reader.GetString(5)+"</f>";
-      xml+="<f>"+(reader.IsDBNull(6)?"":reader.GetString(6))+"</f>";
-      xml+="<f>"+(reader.IsDBNull(7)?"":reader.GetString(7))+"</f>";
-      xml+="<f>"+(reader.IsDBNull(8)?"":reader.GetString(8))+"</f>";
-      xml+="<f>"+(reader.IsDBNull(9)?"":reader.GetString(9))+"</f>";
+      else xml+="<f id='"+reader.GetInt32(2)+"'>"+HttpUtility.HtmlEncode(reader.GetString(3))+"</f>";
+      xml+="<f id='"+reader.GetInt32(4)+"'>"+HttpUtility.HtmlEncode(reader.GetString(5))+"</f>";
+      xml+="<f>"+(reader.IsDBNull(6)?"":HttpUtility.HtmlEncode(reader.GetString(6)))+"</f>";
+      xml+="<f>"+(reader.IsDBNull(7)?"":HttpUtility.HtmlEncode(reader.GetString(7)))+"</f>";
+      xml+="<f>"+(reader.IsDBNull(8)?"":HttpUtility.HtmlEncode(reader.GetString(8)))+"</f>";
+      xml+="<f>"+(reader.IsDBNull(9)?"":HttpUtility.HtmlEncode(reader.GetString(9)))+"</f>";
       xml+="</r>";
    }
    xml+="</tbldata>";
@@ -261,9 +261,9 @@ private static bool exec_ioop_list(IDbConnection conn, CoWebContext cxt) {
       id_ioop=reader.GetInt32(0);
       h+="<tr class='"+(i%2==0?"p":"d")+"' style='cursor: hand' onclick='X(\""+id_ioop+"\")'>\n";
       h+="<td>"+(i+1)+"</td><td>"+id_ioop+"</td>\n";
-      h+="<td>"+(reader.IsDBNull(1)?"":reader.GetString(1))+"</td>\n";
-      h+="<td>"+(reader.IsDBNull(2)?"":reader.GetString(2))+"</td>\n";
-      h+="<td>"+(reader.IsDBNull(3)?"":reader.GetString(3))+"</td></tr>\n";
+      h+="<td>"+(reader.IsDBNull(1)?"":HttpUtility.HtmlEncode(reader.GetString(1)))+"</td>\n";
+      h+="<td>"+(reader.IsDBNull(2)?"":HttpUtility.HtmlEncode(reader.GetString(2)))+"</td>\n";
+      h+="<td>"+(reader.IsDBNull(3)?"":HttpUtility.HtmlEncode(reader.GetString(3)))+"</td></tr>\n";
    }
    reader.Close();
    cxt.Write("list_table",h);

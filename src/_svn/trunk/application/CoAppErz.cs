@@ -45,7 +45,7 @@ namespace IxroVio
 						+ "' dt='" + reader.GetDateTime(1).ToString("dd/MM/yyyy")
 						+ "'";
 					str += " state='" + (reader.IsDBNull(2) ? "" : reader.GetString(2)) + "'>";
-					str += (reader.IsDBNull(4) ? reader.GetString(3) : reader.GetString(4)) + "</doc>\n";
+					str += HttpUtility.HtmlEncode(reader.IsDBNull(4) ? reader.GetString(3) : reader.GetString(4)) + "</doc>\n";
 				}
 				reader.Close();
 			}
@@ -113,12 +113,12 @@ namespace IxroVio
 				str += "<tr class='" + (annullata?"x":(((i%2==0)?"p":"d"))) + "'>\n";
 				str += "<td><a title='dettaglio erogazione' href='javascript:lfErz("
 					+ reader.GetInt32(0) + ")'>";
-				str += reader.GetString(1) + "</a></td>\n";
+				str += HttpUtility.HtmlEncode(reader.GetString(1)) + "</a></td>\n";
 				str += "<td>" + (reader.IsDBNull(2)?"":reader.GetDateTime(2).ToString("dd/MM/yyyy-HH:mm")) + "</td>\n";
 				str += "<td>" + (reader.IsDBNull(3)?"":reader.GetDateTime(3).ToString("dd/MM/yyyy-HH:mm")) + "</td>\n";
 				str += "<td><a title='dettaglio anagrafica' href='#' onclick='lfAna("
 					+ reader.GetInt32(4) + ")'>";
-				str += (reader.IsDBNull(5)?"":reader.GetString(5)) + " " + (reader.IsDBNull(6)?"":reader.GetString(6));
+				str += (reader.IsDBNull(5)?"":HttpUtility.HtmlEncode(reader.GetString(5))) + " " + (reader.IsDBNull(6)?"":HttpUtility.HtmlEncode(reader.GetString(6)));
 				str += "</a></td>\n</tr>\n";
 			}
 			reader.Close();
@@ -213,7 +213,7 @@ namespace IxroVio
 			cxt.Write("id_unt", id_unt);
 			cxt.Write("id_att", id_att);
 			cxt.Write("id_ctt", id_ctt);
-			cxt.Write("nota", nota);
+			cxt.Write("nota", HttpUtility.HtmlEncode(nota));
 			if (dt_richiesta > DateTime.MinValue)
 				cxt.Write("dt_richiesta", dt_richiesta.ToString("dd/MM/yyyy"));
 			if (dt_proposta > DateTime.MinValue)

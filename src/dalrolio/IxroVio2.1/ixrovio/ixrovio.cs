@@ -13,7 +13,7 @@ public class CoApp {
   public static bool Exec(IDbConnection conn, CoWebContext cxt) {
     if (!CoDb.CheckRequest(conn, cxt)) {
       cxt.ErrorDefault("La funzionalità richiesta (" +
-        cxt.tag+"/"+cxt.prm+") non risulta fra quelle autorizzate !");
+        HttpUtility.HtmlEncode(cxt.tag+"/"+cxt.prm)+") non risulta fra quelle autorizzate !");
       return false;
     }
     switch (cxt.tag) {

@@ -2,6 +2,7 @@ namespace IxroVio {
 
   using System;
   using System.Data;
+  using System.Web;
 
   //--------------------
   // INFORMAZIONI SERVIZI
@@ -157,9 +158,9 @@ namespace IxroVio {
           if (i > 0) xml += "</tpctrs></erb>";
           idunigt = uniid; idriskt = risid; idattkt = attid;
           xml += "<erb id='" + erbid + "'>";
-				  xml += "<unt id='" + uniid + "'>" + dsunit + "</unt>";
-				  xml += "<ris id='" + risid + "'>" + dsrisk + "</ris>";
-				  xml += "<att id='" + attid + "'>" + dsattk + "</att>";
+				  xml += "<unt id='" + uniid + "'>" + HttpUtility.HtmlEncode(dsunit) + "</unt>";
+				  xml += "<ris id='" + risid + "'>" + HttpUtility.HtmlEncode(dsrisk) + "</ris>";
+				  xml += "<att id='" + attid + "'>" + HttpUtility.HtmlEncode(dsattk) + "</att>";
           xml += "<tpctrs><tpctr tg='" + tpctr + "' wt='" + waiting + "'/>";
         }
       }
@@ -207,9 +208,9 @@ namespace IxroVio {
       int risid = rdr.IsDBNull (6) ? 0 : rdr.GetInt32 (6);
       string dsrisk = rdr.IsDBNull (7) ? "" : rdr.GetString (7);
       xml = "<erb id='" + erbid + "'>";
-      xml += "<unt id='" + uniid + "'>" + dsunit + "</unt>";
-      xml += "<ris id='" + risid + "'>" + dsrisk + "</ris>";
-      xml += "<att id='" + attid + "'>" + dsatt + "</att>";
+      xml += "<unt id='" + uniid + "'>" + HttpUtility.HtmlEncode(dsunit) + "</unt>";
+      xml += "<ris id='" + risid + "'>" + HttpUtility.HtmlEncode(dsrisk) + "</ris>";
+      xml += "<att id='" + attid + "'>" + HttpUtility.HtmlEncode(dsatt) + "</att>";
       rdr.Close ();
       // legge la lista cond. e prezzo del mese
       double prz;
@@ -234,7 +235,7 @@ namespace IxroVio {
         int ctgid = rdr.IsDBNull (0) ? 0 : rdr.GetInt32 (0);
         string dsctg = rdr.IsDBNull (1) ? "" : rdr.GetString (1);
         string mtctg = rdr.IsDBNull (2) ? "" : rdr.GetString (2);
-        xml += "<ctr id='" + ctgid + "' prz='" + prz + "/" + qta + "'>" + dsctg + "</ctr>";
+        xml += "<ctr id='" + ctgid + "' prz='" + prz + "/" + qta + "'>" + HttpUtility.HtmlEncode(dsctg) + "</ctr>";
       }
       xml += "</ctrs></erb>";
       // chiude il DataReader

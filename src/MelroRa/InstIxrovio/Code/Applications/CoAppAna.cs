@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Web;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Text;
@@ -131,7 +132,7 @@ namespace IxroVio
 		  IDbCommand _cmd ;
 		  IDataReader _r ;
 		  ret = "<card level='"+level+"' dt_start='"+dt_inizio+"' dt_stop='"+dt_fine+"'>\n" ;
-		  ret +="<ana id='"+id_ana+"'>"+CoDb.Id2Ds(conn,"ana",id_ana, cxt.dbType)+"</ana>\n" ;
+		  ret +="<ana id='"+id_ana+"'>"+HttpUtility.HtmlEncode(CoDb.Id2Ds(conn,"ana",id_ana, cxt.dbType))+"</ana>\n" ;
 		  _cmd=conn.CreateCommand();
 		  _rs = "SELECT f.id_fas, f.fl_stato, f.dt_inizio, f.dt_fine, f.id_unt, u.ds_unt, f.ds_fas" ;
 		  _rs+=" FROM td_fas f, ts_unt u" ;
@@ -161,8 +162,8 @@ namespace IxroVio
 		      ret+=" dt_stop='"+( _r.IsDBNull(3)? "" : _r.GetDateTime(3).ToString("ddd dd/MM/yyyy"))+"'";		    
  		      ret+=">\n";
 		      ret+="<unt id='"+_r.GetInt32(4)+"'>"+
-		          _r.GetString(5).Trim()+"</unt>\n";
-		      ret+="<des>"+(_r.IsDBNull(6)?"":_r.GetString(6).Trim())+"</des>\n" ;
+		          HttpUtility.HtmlEncode(_r.GetString(5).Trim())+"</unt>\n";
+		      ret+="<des>"+(_r.IsDBNull(6)?"":HttpUtility.HtmlEncode(_r.GetString(6).Trim()))+"</des>\n" ;
 		      ret+="</fas>\n" ;
 		  }
 	          _r.Close();
@@ -196,10 +197,10 @@ namespace IxroVio
 		      ret+=" dt_start='"+( _r.IsDBNull(2)? "" : _r.GetDateTime(2).ToString("ddd dd/MM/yyyy-HH:mm"))+"'";
 		      ret+=" dt_stop='"+( _r.IsDBNull(3)? "" : _r.GetDateTime(3).ToString("ddd dd/MM/yyyy-HH:mm"))+"'";		    
 		      ret+=">\n";
-		      ret+="<unt id='"+_r.GetInt32(4)+"'>"+_r.GetString(5).Trim()+"</unt>\n";
-		      ret+="<ris id='"+_r.GetInt32(6)+"'>"+_r.GetString(7).Trim()+"</ris>\n";
-		      ret+="<att id='"+_r.GetInt32(8)+"'>"+_r.GetString(9).Trim()+"</att>\n";
-		      ret+="<ctr id='"+_r.GetInt32(10)+"'>"+_r.GetString(11).Trim()+"</ctr>\n";
+		      ret+="<unt id='"+_r.GetInt32(4)+"'>"+HttpUtility.HtmlEncode(_r.GetString(5).Trim())+"</unt>\n";
+		      ret+="<ris id='"+_r.GetInt32(6)+"'>"+HttpUtility.HtmlEncode(_r.GetString(7).Trim())+"</ris>\n";
+		      ret+="<att id='"+_r.GetInt32(8)+"'>"+HttpUtility.HtmlEncode(_r.GetString(9).Trim())+"</att>\n";
+		      ret+="<ctr id='"+_r.GetInt32(10)+"'>"+HttpUtility.HtmlEncode(_r.GetString(11).Trim())+"</ctr>\n";
 		      ret+="</erz>\n" ;
 		  }
 		  _r.Close();
@@ -259,12 +260,12 @@ namespace IxroVio
 		    _res+="<td><a title='seleziona' href='#' onclick='C("+ _r.GetInt32(0)+")'>"+
 		          	"<img border='0' src='../res/seleziona.gif'/></a></td>\n";
 		    _res+="<td><a title='dettaglio' href='#' onclick='X("+ _r.GetInt32(0)+")'>";
-		    _res+=(_r.IsDBNull(1)? "" : _r.GetString(1))+"</a></td>\n";
-		    _res+="<td>"+(_r.IsDBNull(2)? "" : _r.GetString(2))+"</td>\n";
+		    _res+=(_r.IsDBNull(1)? "" : HttpUtility.HtmlEncode(_r.GetString(1)))+"</a></td>\n";
+		    _res+="<td>"+(_r.IsDBNull(2)? "" : HttpUtility.HtmlEncode(_r.GetString(2)))+"</td>\n";
 		    _res+="<td>"+(_r.IsDBNull(3)? "" : _r.GetDateTime(3).Date.ToString("dd/MM/yyyy"))+"</td>";
-		    _res+="<td>"+(_r.IsDBNull(4)? "" : _r.GetString(4))+"</td>\n";
-		    _res+="<td>"+(_r.IsDBNull(5)? "" : _r.GetString(5))+"</td>\n";
-		    _res+="<td>"+(_r.IsDBNull(6)? "" : _r.GetString(6))+"</td>\n</tr>" ;
+		    _res+="<td>"+(_r.IsDBNull(4)? "" : HttpUtility.HtmlEncode(_r.GetString(4)))+"</td>\n";
+		    _res+="<td>"+(_r.IsDBNull(5)? "" : HttpUtility.HtmlEncode(_r.GetString(5)))+"</td>\n";
+		    _res+="<td>"+(_r.IsDBNull(6)? "" : HttpUtility.HtmlEncode(_r.GetString(6)))+"</td>\n</tr>" ;
 		  }
 		  _r.Close();
 		  _cmd.Parameters.Clear();
@@ -322,21 +323,21 @@ namespace IxroVio
 		    if(_r.Read())
 		    {
 		      cxt.Write("id_ana",Convert.ToString(num));
-		      cxt.Write("codicefiscale",_r.IsDBNull(0)?"":_r.GetString(0));
-		      cxt.Write("cognome",_r.IsDBNull(1)?"":_r.GetString(1));
-		      cxt.Write("nome",_r.IsDBNull(2)?"":_r.GetString(2));
-		      cxt.Write("sesso",_r.IsDBNull(3)?"":_r.GetString(3));
+		      cxt.Write("codicefiscale",_r.IsDBNull(0)?"":HttpUtility.HtmlEncode(_r.GetString(0)));
+		      cxt.Write("cognome",_r.IsDBNull(1)?"":HttpUtility.HtmlEncode(_r.GetString(1)));
+		      cxt.Write("nome",_r.IsDBNull(2)?"":HttpUtility.HtmlEncode(_r.GetString(2)));
+		      cxt.Write("sesso",_r.IsDBNull(3)?"":HttpUtility.HtmlEncode(_r.GetString(3)));
 		      if(_r.IsDBNull(4)) cxt.Write("dt_nascita","");
 		      else cxt.Write("dt_nascita",_r.GetDateTime(4).Date);
 		      cxt.Write("id_comnas",_r.IsDBNull(5)?0:_r.GetInt32(5));
-		      cxt.Write("indirizzores",_r.IsDBNull(6)?"":_r.GetString(6));
+		      cxt.Write("indirizzores",_r.IsDBNull(6)?"":HttpUtility.HtmlEncode(_r.GetString(6)));
 		      cxt.Write("id_capres",_r.IsDBNull(7)?0:_r.GetInt32(7));
 		      cxt.Write("id_comres",_r.IsDBNull(8)?0:_r.GetInt32(8));
-		      cxt.Write("indirizzodom",_r.IsDBNull(9)?"":_r.GetString(9));
+		      cxt.Write("indirizzodom",_r.IsDBNull(9)?"":HttpUtility.HtmlEncode(_r.GetString(9)));
 		      cxt.Write("id_capdom",_r.IsDBNull(10)?0:_r.GetInt32(10));
 		      cxt.Write("id_comdom",_r.IsDBNull(11)?0:_r.GetInt32(11));
-		      cxt.Write("email",_r.IsDBNull(12)?"":_r.GetString(12));
-		      cxt.Write("telefono",_r.IsDBNull(13)?"":_r.GetString(13));
+		      cxt.Write("email",_r.IsDBNull(12)?"":HttpUtility.HtmlEncode(_r.GetString(12)));
+		      cxt.Write("telefono",_r.IsDBNull(13)?"":HttpUtility.HtmlEncode(_r.GetString(13)));
 		    }
 		    else
 		    {
@@ -487,18 +488,22 @@ namespace IxroVio
 			{
 			   _sql+=",indirizzores=?" ;   CoDb.AddParam(_cmd,"?",_indres) ;
 			}
+			else _sql+=",indirizzores=null" ;
 			if(_inddom.Length>0)
 			{
 			   _sql+=",indirizzodom=?" ;   CoDb.AddParam(_cmd,"?",_inddom) ;
 			}
+			else _sql+=",indirizzodom=null" ;
 			if(_email.Length>0)
 			{
 			   _sql+=",email=?" ;   CoDb.AddParam(_cmd,"?",_email) ;
 			}
+			else _sql+=",email=null" ;
 			if(_telefono.Length>0)
 			{
 			   _sql+=",telefono=?" ;   CoDb.AddParam(_cmd,"?",_telefono) ;
 			}
+			else _sql+=",telefono=null" ;
 		    	_sql+=",dt_reg=? WHERE id_ana="+num1 ;
 		    	CoDb.AddParamDate(cxt,_cmd,"?",DateTime.Now) ;
 		    	cxt.Write("info","Aggiornamento effettuato !");
