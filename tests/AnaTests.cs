@@ -61,8 +61,10 @@ namespace IxroVio.Tests
 			Assert.Contains("Aggiornamento effettuato", page);
 			Assert.Equal("ANNA", Web.Db("SELECT nome FROM ta_ana WHERE id_ana=" + id));
 			Assert.Equal(2, Web.Number("SELECT id_comres FROM ta_ana WHERE id_ana=" + id));
-			web.Post("ana", "save", "id_ana=" + id, "codicefiscale=" + cf, "cognome=VERDI", "nome=ANNA", "sesso=F", "dt_nascita=02/03/1990", "id_comres=2", "telefono=");
+			Web.Db("UPDATE ta_ana SET id_capres=1 WHERE id_ana=" + id);
+			web.Post("ana", "save", "id_ana=" + id, "codicefiscale=" + cf, "cognome=VERDI", "nome=ANNA", "sesso=F", "dt_nascita=02/03/1990", "id_comres=2", "telefono=", "id_capres=");
 			Assert.Null(Web.Db("SELECT telefono FROM ta_ana WHERE id_ana=" + id));
+			Assert.Null(Web.Db("SELECT id_capres FROM ta_ana WHERE id_ana=" + id));
 		}
 
 		[Fact]

@@ -474,9 +474,9 @@ namespace IxroVio
 		    	_sql="UPDATE ta_ana SET sesso=?,dt_nascita=?,id_comnas="+num2;
 		    	CoDb.AddParam(_cmd,"?",_sesso) ;
 		    	CoDb.AddParamDate(cxt,_cmd,"?",_dt_nascita) ;
-		    	if(num3>0)  _sql+=",id_capres="+num3 ;
+		    	_sql+=",id_capres="+(num3>0 ? ""+num3 : "null") ;
 		    	if(num4>0)	_sql+=",id_comres="+num4 ;
-		    	if(num5>0)	_sql+=",id_capdom="+num5 ;
+		    	_sql+=",id_capdom="+(num5>0 ? ""+num5 : "null") ;
 		    	if(num6>0)	_sql+=",id_comdom="+num6 ;
 		    	_sql+=",cognome=?" ;    CoDb.AddParam(_cmd,"?",_cognome) ;
 		    	_sql+=",nome=?" ;       CoDb.AddParam(_cmd,"?",_nome) ;
