@@ -76,8 +76,8 @@ private static bool exec_load(IDbConnection conn, CoWebContext cxt) {
     if (rap == 0 || CoDb.GetANumber(conn, "select id_pro from tc_uterap where id_ute="+cxt.uid+" and id_rap="+rap) == 0) {}
     else if (cxt.all.Count != 1) cxt.Write("info", "Selezionare un file da caricare!");
     else {
-        char[] rs = new char[]{';'};
-        char[] qs = new char[]{'"'};
+        char[] sep = new char[]{';'};
+        char[] quote = new char[]{'"'};
         string fn = cxt.all[0];
         int fl = cxt.req.Files[0].ContentLength;
         if (fl == 0) cxt.Write("info", "Errore nella trasmissione del file " + fn);
@@ -85,7 +85,7 @@ private static bool exec_load(IDbConnection conn, CoWebContext cxt) {
             System.IO.StreamReader sr = new System.IO.StreamReader(cxt.req.Files[0].InputStream);
             string line;
             line = sr.ReadLine();
-			string[] fields = line.Split(rs);
+			string[] fields = line.Split(sep);
             if (fields.Length != 8) cxt.Write("info", "Formato del file non valido");
             else {
                 IDbCommand cmd = conn.CreateCommand();
@@ -93,33 +93,33 @@ private static bool exec_load(IDbConnection conn, CoWebContext cxt) {
                 cmd.CommandText = "SELECT m.id_mov FROM tc_mov m WHERE m.id_rap= "+rap+" and m.dt_ope=? and m.dt_val=? and m.importo=? and m.des=?";
                 cmdi.CommandText = "INSERT INTO tc_mov (id_rap, id_mov, dt_ope, dt_val, importo, des)";
                 cmdi.CommandText += " VALUES ("+rap+",?,?,?,?,?)";
-                int mx = CoDb.GetANumber(conn, "select max(id_mov) from tc_mov where id_rap="+rap);
-                bool ex;
-                int mi = 0;
-                int mu = 0;
-                int me = 0;
-                int mr = 0;
+                int id_mov_max = CoDb.GetANumber(conn, "select max(id_mov) from tc_mov where id_rap="+rap);
+                bool found;
+                int lette = 0;
+                int aggiunti = 0;
+                int duplicati = 0;
+                int scartate = 0;
                 while ((line = sr.ReadLine()) != null) {
                     if (line.Length == 0) continue;
-                    fields = line.Split(rs);
-                    if (fields.Length != 8 || fields[2].Length != 12 || fields[3].Length != 12) { if (mr++>10) break; continue; }
-                    for (int f = 0; f < 8; f++) fields[f] = fields[f].Trim(qs);
-                    if (mi == 0) cxt.Write("dtip", fields[2]);
+                    fields = line.Split(sep);
+                    if (fields.Length != 8 || fields[2].Length != 12 || fields[3].Length != 12) { if (scartate++>10) break; continue; }
+                    for (int f = 0; f < 8; f++) fields[f] = fields[f].Trim(quote);
+                    if (lette == 0) cxt.Write("dtip", fields[2]);
                     cxt.Write("dtfp", fields[2]);
-                    mi++;
+                    lette++;
                     fields[4] = fields[4].Replace('.',',');
                     CoDb.AddParamDate(cxt, cmd, "?", fields[2]);
                     CoDb.AddParamDate(cxt, cmd, "?", fields[3]);
                     CoDb.AddParam(cmd, "?", Convert.ToDouble(fields[4]));
                     CoDb.AddParam(cmd, "?", fields[6]);
                     IDataReader re = cmd.ExecuteReader();
-                    ex = re.Read();
+                    found = re.Read();
                     re.Close();
                     cmd.Parameters.Clear();
-                    if (ex) me++;
+                    if (found) duplicati++;
                     else {
-                        mu++;
-                        CoDb.AddParam(cmdi, "?", mx + mu);
+                        aggiunti++;
+                        CoDb.AddParam(cmdi, "?", id_mov_max + aggiunti);
                         CoDb.AddParamDate(cxt, cmdi, "?", fields[2]);
                         CoDb.AddParamDate(cxt, cmdi, "?", fields[3]);
                         CoDb.AddParam(cmdi, "?", Convert.ToDouble(fields[4]));
@@ -128,7 +128,7 @@ private static bool exec_load(IDbConnection conn, CoWebContext cxt) {
                         cmdi.Parameters.Clear();
                     }
                 }
-                cxt.Write("info", "Elaborazione del file " + fn + " [" + fl + " bytes]: " + mu + " movimenti aggiunti " + (mr==0 ? "" : "("+mr+" righe scartate) ") + (me==0 ? "" : "("+me+" movimenti duplicati) "));
+                cxt.Write("info", "Elaborazione del file " + fn + " [" + fl + " bytes]: " + aggiunti + " movimenti aggiunti " + (scartate==0 ? "" : "("+scartate+" righe scartate) ") + (duplicati==0 ? "" : "("+duplicati+" movimenti duplicati) "));
             }
         }
     }
@@ -139,9 +139,9 @@ private static bool exec_load(IDbConnection conn, CoWebContext cxt) {
 // exec_movs
 // -------------------------------------------------------------------------
 private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
-    bool post_filter_ = false;
+    bool post_filter_fl_ok = false;
     bool post_filter_conto = false;
-    int se, r, ur;
+    int count, rap, id_pro;
     string sql, xml, xml_old;
     IDbCommand cmd = conn.CreateCommand();
 // ---------------------------------------------------------
@@ -150,7 +150,7 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
 // ---------------------------------------------------------
     xml_old = cxt.Read("xml");
     cxt.Delete("xml");
-    r = cxt.ReadNumber("rap");
+    rap = cxt.ReadNumber("rap");
     string dtip = cxt.Read("dtip");
     string dtfp = cxt.Read("dtfp");
     string qbe_conto = cxt.Read("qbe_conto");
@@ -159,33 +159,33 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
 //  Proposta dell'elemento <select>
 // ---------------------------------------------------------
     xml = "\n<SELECT name ='rap' onchange='fSubmit(frm,\"acm\",\"movs\")'>\n";
-    xml += CoDb.MakeOptionList(conn, "select r.id_rap, r.ds_rap from tc_uterap ur, tc_rap r where ur.id_ute="+cxt.uid+" and ur.id_rap=r.id_rap and ur.id_pro<=4 order by 2", r, false);
+    xml += CoDb.MakeOptionList(conn, "select r.id_rap, r.ds_rap from tc_uterap ur, tc_rap r where ur.id_ute="+cxt.uid+" and ur.id_rap=r.id_rap and ur.id_pro<=4 order by 2", rap, false);
     xml += "\n<SELECT>\n";
     cxt.Write("elenco", xml);
 
-    if (r > 0) ur = CoDb.GetANumber(conn, "select id_pro from tc_uterap where id_ute="+cxt.uid+" and id_rap="+r);
-    else ur = 0;
-    if (ur == 0) {
+    if (rap > 0) id_pro = CoDb.GetANumber(conn, "select id_pro from tc_uterap where id_ute="+cxt.uid+" and id_rap="+rap);
+    else id_pro = 0;
+    if (id_pro == 0) {
         cxt.Write("info", "Selezionare un rapporto contabile su cui si hanno diritti sufficienti!");
-        r = 0;
+        rap = 0;
     }
-    if (r > 0 && xml_old.Length > 0) {
+    if (rap > 0 && xml_old.Length > 0) {
         xml = xml_old;
-        if (!post_mov(conn, cxt, cmd, r, ref xml))
+        if (!post_mov(conn, cxt, cmd, rap, ref xml))
             cxt.Write("info", "Operazione richiesta non valida: [" + HttpUtility.HtmlEncode(xml) + "]");
     }
 // ---------------------------------------------------------
 //  Query dei movimenti
 // ---------------------------------------------------------
     sql = "SELECT m.id_mov, m.dt_ope, m.dt_val, m.importo, m.conto, m.rif, m.des, m.fl_ok";
-    sql += " FROM tc_mov m WHERE m.id_rap= " + r;
+    sql += " FROM tc_mov m WHERE m.id_rap= " + rap;
     if (qbe_conto.Length > 0) {
         sql += " and m.conto=?";
         CoDb.AddParam(cmd, "?", qbe_conto);
         post_filter_conto = true;
     } else if (dtip.Length == 0 && dtfp.Length == 0) {
         sql += " and (m.fl_ok is null or m.fl_ok='')";
-        post_filter_ = true;
+        post_filter_fl_ok = true;
     }
     if (dtip.Length == 10) {
         sql += " and m.dt_ope>=?";
@@ -203,18 +203,18 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
     IDataReader re = cmd.ExecuteReader();
     cxt.Write("header_tbldata","<tr class='reverse'><td>#</td><td>Data Operazione</td><td>Data Contabile</td><td>Importo</td><td>Conto</td><td>Riferimento</td><td>Descrizione</td><td>Check</td></tr>");
     xml = "<tbldata>";
-    double sp = 0.0;
+    double saldo_parziale = 0.0;
     string dip = dtip;
     string dfp = dtfp;
-    for (se = 0; re.Read() && se < 250; se++) {
-        if (se == 0 && !re.IsDBNull(1)) dip = re.GetDateTime(1).ToString("dd/MM/yyyy");
+    for (count = 0; re.Read() && count < 250; count++) {
+        if (count == 0 && !re.IsDBNull(1)) dip = re.GetDateTime(1).ToString("dd/MM/yyyy");
         if (!re.IsDBNull(1)) dfp = re.GetDateTime(1).ToString("dd/MM/yyyy");
         xml += "<r k='"+re.GetInt32(0)+"'>";
         xml += "<f>"+re.GetInt32(0)+"</f>";
         xml += "<f title='"+(re.IsDBNull(1) ? "" : re.GetDateTime(1).ToString("dddd"))+"'>"+(re.IsDBNull(1) ? "" : re.GetDateTime(1).ToString("dd/MM/yyyy"))+"</f>";
         xml += "<f title='"+(re.IsDBNull(2) ? "" : re.GetDateTime(2).ToString("dddd"))+"'>"+(re.IsDBNull(2) ? "" : re.GetDateTime(2).ToString("dd/MM/yyyy"))+"</f>";
         xml += "<f>"+(re.IsDBNull(3) ? "" : re.GetDouble(3).ToString())+"</f>";
-        if (!re.IsDBNull(3)) sp += re.GetDouble(3);
+        if (!re.IsDBNull(3)) saldo_parziale += re.GetDouble(3);
         xml += "<f id='"+(re.IsDBNull(4) ? "" : HttpUtility.HtmlEncode(re.GetString(4)))+"'>"+(re.IsDBNull(4) ? "" : HttpUtility.HtmlEncode(re.GetString(4)))+"</f>";
         xml += "<f>"+(re.IsDBNull(5) ? "" : HttpUtility.HtmlEncode(re.GetString(5)))+"</f>";
         xml += "<f>"+(re.IsDBNull(6) ? "" : HttpUtility.HtmlEncode(re.GetString(6)))+"</f>";
@@ -227,14 +227,14 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
     cmd.Parameters.Clear();
     if (dtip.Length != 10) cxt.Write("dtip", dip);
     if (dtfp.Length != 10) cxt.Write("dtfp", dfp);
-    cxt.Write("contesto", se + " movimenti " + (post_filter_conto ? "("+qbe_conto+") " : "") + (post_filter_ ? "da controllare " : "") + "trovati" + (se >= 250 ? " (segue...)" : ""));
-    cxt.Write("saldo_parziale", sp.ToString());
+    cxt.Write("contesto", count + " movimenti " + (post_filter_conto ? "("+qbe_conto+") " : "") + (post_filter_fl_ok ? "da controllare " : "") + "trovati" + (count >= 250 ? " (segue...)" : ""));
+    cxt.Write("saldo_parziale", saldo_parziale.ToString());
     cxt.Write("xml_tbldata", xml);
     if (qbe_saldo.Length > 0) {
-        cmd.CommandText = "select sum(importo) from tc_mov where id_rap=" + r;
+        cmd.CommandText = "select sum(importo) from tc_mov where id_rap=" + rap;
         object tot = cmd.ExecuteScalar();
-        double id_mov_max = (tot == null || tot is DBNull) ? 0.0 : (double)tot;
-        cxt.Write("saldo_totale", id_mov_max.ToString());
+        double saldo_totale = (tot == null || tot is DBNull) ? 0.0 : (double)tot;
+        cxt.Write("saldo_totale", saldo_totale.ToString());
     }
     xml = "<tbledit>";
     xml += "<field set='0' post='S' id='ID_MOV' label='N.ro Movimento' type='number' mandatory='S'/>";
@@ -242,8 +242,7 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
     xml += "<field set='2' post='S' id='DT_VAL' label='Data contabile' type='date'/>";
     xml += "<field set='3' post='S' id='IMPORTO' label='Importo' type='number' mandatory='S'/>";
     xml += "<field set='4' post='S' id='CONTO' label='Conto' type='select' mandatory='S'>";
-    string opt = CoDb.MakeOptionList(conn, "select distinct conto, conto from tc_mov order by 1", string.Empty, true);
-    xml += opt;
+    xml += CoDb.MakeOptionList(conn, "select distinct conto, conto from tc_mov order by 1", string.Empty, true);
     xml += "</field>";
     xml += "<field set='5' post='S' id='RIF' label='Riferimento' type='icstring' length='50' />";
     xml += "<field set='6' post='S' id='DES' label='Descrizione' type='icstring' length='255' />";
@@ -258,7 +257,7 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
 // -------------------------------------------------------------------------
 // post_mov
 // -------------------------------------------------------------------------
-private static bool post_mov(IDbConnection conn, CoWebContext cxt, IDbCommand cmd, int r, ref string xml) {
+private static bool post_mov(IDbConnection conn, CoWebContext cxt, IDbCommand cmd, int rap, ref string xml) {
     XmlDocument doc = new XmlDocument();
     doc.XmlResolver = null;
     try {
@@ -287,18 +286,18 @@ private static bool post_mov(IDbConnection conn, CoWebContext cxt, IDbCommand cm
     double importo = Convert.ToDouble(iterator.Current.Value);
     iterator = navi.Select("/edit/r/f[@n='CONTO']");
     if (!iterator.MoveNext()) return false;
-    string conto = Convert.ToString(iterator.Current.Value);
+    string conto = iterator.Current.Value;
     iterator = navi.Select("/edit/r/f[@n='RIF']");
     if (!iterator.MoveNext()) return false;
-    string rif = Convert.ToString(iterator.Current.Value);
+    string rif = iterator.Current.Value;
     iterator = navi.Select("/edit/r/f[@n='DES']");
     if (!iterator.MoveNext()) return false;
-    string des = Convert.ToString(iterator.Current.Value);
+    string des = iterator.Current.Value;
     iterator = navi.Select("/edit/r/f[@n='FL_OK']");
     if (!iterator.MoveNext()) return false;
-    string fl_ok = Convert.ToString(iterator.Current.Value);
+    string fl_ok = iterator.Current.Value;
     if (op.CompareTo("update") == 0 && id_mov > 0) {
-        cmd.CommandText = "UPDATE tc_mov SET dt_ope=?,dt_val=?,importo=?,conto=?,rif=?,des=?,fl_ok=? WHERE id_rap="+r+" and id_mov="+id_mov;
+        cmd.CommandText = "UPDATE tc_mov SET dt_ope=?,dt_val=?,importo=?,conto=?,rif=?,des=?,fl_ok=? WHERE id_rap="+rap+" and id_mov="+id_mov;
         CoDb.AddParamDate(cxt, cmd, "?", dt_ope);
         CoDb.AddParamDate(cxt, cmd, "?", dt_val);
         CoDb.AddParam(cmd, "?", importo);
@@ -308,12 +307,12 @@ private static bool post_mov(IDbConnection conn, CoWebContext cxt, IDbCommand cm
         CoDb.AddParam(cmd, "?", fl_ok);
         cxt.Write("info", "Aggiornamento effettuato!");
     } else if (op == "delete" && id_mov > 0) {
-        cmd.CommandText = "DELETE FROM tc_mov WHERE id_rap="+r+" and id_mov="+id_mov;
+        cmd.CommandText = "DELETE FROM tc_mov WHERE id_rap="+rap+" and id_mov="+id_mov;
         cxt.Write("info", "Cancellazione effettuata!");
     } else if (op == "insert" && id_mov == 0) {
-        id_mov = CoDb.GetANumber(conn, "SELECT MAX(id_mov) FROM tc_mov WHERE id_rap="+r) + 1;
+        id_mov = CoDb.GetANumber(conn, "SELECT MAX(id_mov) FROM tc_mov WHERE id_rap="+rap) + 1;
         cmd.CommandText = "INSERT INTO tc_mov (id_rap, id_mov, dt_ope, dt_val, importo, conto, rif, des, fl_ok)";
-        cmd.CommandText += " VALUES ("+r+","+id_mov+",?,?,?,?,?,?,?)";
+        cmd.CommandText += " VALUES ("+rap+","+id_mov+",?,?,?,?,?,?,?)";
         CoDb.AddParamDate(cxt, cmd, "?", dt_ope);
         CoDb.AddParamDate(cxt, cmd, "?", dt_val);
         CoDb.AddParam(cmd, "?", importo);
@@ -420,10 +419,10 @@ private static bool post_rap(IDbConnection conn, CoWebContext cxt, IDbCommand cm
     int new_id = CoApp.utString2Number(iterator.Current.Value);
     iterator = navi.Select("/edit/r/f[@n='DS_RAP']");
     if (!iterator.MoveNext()) return false;
-    string ds_rap = Convert.ToString(iterator.Current.Value);
+    string ds_rap = iterator.Current.Value;
     iterator = navi.Select("/edit/r/f[@n='CD_RAP']");
     if (!iterator.MoveNext()) return false;
-    string cd_rap = Convert.ToString(iterator.Current.Value);
+    string cd_rap = iterator.Current.Value;
     if (op.CompareTo("update") == 0 && id_rap > 0) {
         cmd.CommandText = "UPDATE tc_rap SET ds_rap=?, cd_rap=? WHERE id_rap="+id_rap;
         CoDb.AddParam(cmd, "?", ds_rap);
@@ -486,14 +485,14 @@ private static bool exec_uterap(IDbConnection conn, CoWebContext cxt) {
     IDataReader re = cmd.ExecuteReader();
     cxt.Write("header_tbldata","<tr class='reverse'><td>Utente</td><td>Rapporto</td><td>Profilo</td></tr>");
     xml = "<tbldata>";
-    int ai, id_ute, id_rap_n, id_pro;
+    int ai, id_ute, id_rap, id_pro;
     for (ai = 0; re.Read() && ai < 250; ai++) {
         id_ute = re.GetInt32(0);
-        id_rap_n = re.GetInt32(2);
+        id_rap = re.GetInt32(2);
         id_pro = re.GetInt32(4);
-        xml += "<r k='"+id_ute+":"+id_rap_n+"'>";
+        xml += "<r k='"+id_ute+":"+id_rap+"'>";
         xml += "<f id='"+id_ute+"'>"+(re.IsDBNull(1) ? "" : HttpUtility.HtmlEncode(re.GetString(1)))+"</f>";
-        xml += "<f id='"+id_rap_n+"'>"+(re.IsDBNull(3) ? "" : HttpUtility.HtmlEncode(re.GetString(3)))+"</f>";
+        xml += "<f id='"+id_rap+"'>"+(re.IsDBNull(3) ? "" : HttpUtility.HtmlEncode(re.GetString(3)))+"</f>";
         xml += "<f id='"+id_pro+"'>"+(re.IsDBNull(5) ? "" : HttpUtility.HtmlEncode(re.GetString(5)))+"</f>";
         xml += "</r>";
     }
@@ -505,16 +504,13 @@ private static bool exec_uterap(IDbConnection conn, CoWebContext cxt) {
     cxt.Write("xml_tbldata", xml);
     xml = "<tbledit>";
     xml += "<field set='0' post='S' id='UTE' label='Utente' type='select' mandatory='S'>";
-    string items = CoDb.MakeOptionList(conn, "select u.id_ute,"+CoDb.opConcat(cxt.dbType, "a.nome", "a.cognome")+" FROM ta_ana a, ts_ute u WHERE u.id_ana=a.id_ana and u.id_dom="+dom+" order by 2", 0, false);
-    xml += items;
+    xml += CoDb.MakeOptionList(conn, "select u.id_ute,"+CoDb.opConcat(cxt.dbType, "a.nome", "a.cognome")+" FROM ta_ana a, ts_ute u WHERE u.id_ana=a.id_ana and u.id_dom="+dom+" order by 2", 0, false);
     xml += "</field>";
     xml += "<field set='1' post='S' id='RAP' label='Rapporto' type='select' mandatory='S'>";
-    items = CoDb.MakeOptionList(conn,"select id_rap, ds_rap from tc_rap where id_dom="+dom+" order by 2", 0, false);
-    xml += items;
+    xml += CoDb.MakeOptionList(conn,"select id_rap, ds_rap from tc_rap where id_dom="+dom+" order by 2", 0, false);
     xml += "</field>";
     xml += "<field set='2' post='S' id='PRO' label='Profilo' type='select' mandatory='S'>";
-    items = CoDb.MakeOptionList(conn, "select id_pro, ds_pro from ts_pro order by 2", 1, true);
-    xml += items;
+    xml += CoDb.MakeOptionList(conn, "select id_pro, ds_pro from ts_pro order by 2", 1, true);
     xml += "</field>";
     xml += "</tbledit>";
     cxt.Write("xml_tbledit", xml);
@@ -546,29 +542,29 @@ private static bool post_uterap(CoWebContext cxt, IDbCommand cmd, ref string xml
     string op = iterator.Current.GetAttribute("op", navi.NamespaceURI);
     iterator = navi.Select("/edit/r");
     if (!iterator.MoveNext()) return false;
-    string id_rap = iterator.Current.GetAttribute("k", navi.NamespaceURI);
+    string key = iterator.Current.GetAttribute("k", navi.NamespaceURI);
     iterator = navi.Select("/edit/r/f[@n='UTE']");
     if (!iterator.MoveNext()) return false;
     int id_ute = CoApp.utString2Number(iterator.Current.Value);
     iterator = navi.Select("/edit/r/f[@n='RAP']");
     if (!iterator.MoveNext()) return false;
-    int id_rap_n = CoApp.utString2Number(iterator.Current.Value);
+    int id_rap = CoApp.utString2Number(iterator.Current.Value);
     iterator = navi.Select("/edit/r/f[@n='PRO']");
     if (!iterator.MoveNext()) return false;
     int id_pro = CoApp.utString2Number(iterator.Current.Value);
-    if (op.CompareTo("update") == 0 && id_rap.Length >= 3 && id_ute > 0 && id_rap_n > 0) {
-        string[] wh = id_rap.Split(':');
-        cmd.CommandText = "UPDATE tc_uterap SET id_ute="+id_ute+",id_rap="+id_rap_n+",id_pro="+id_pro;
+    if (op.CompareTo("update") == 0 && key.Length >= 3 && id_ute > 0 && id_rap > 0) {
+        string[] wh = key.Split(':');
+        cmd.CommandText = "UPDATE tc_uterap SET id_ute="+id_ute+",id_rap="+id_rap+",id_pro="+id_pro;
         cmd.CommandText += " WHERE id_ute="+CoApp.utString2Number(wh[0])+" and id_rap="+CoApp.utString2Number(wh[1]);
         cxt.Write("info", "Aggiornamento effettuato!");
-    } else if (op == "delete" && id_rap.Length >= 3) {
-        string[] wh = id_rap.Split(':');
+    } else if (op == "delete" && key.Length >= 3) {
+        string[] wh = key.Split(':');
         cmd.CommandText = "DELETE FROM tc_uterap";
         cmd.CommandText += " WHERE id_ute="+CoApp.utString2Number(wh[0])+" and id_rap="+CoApp.utString2Number(wh[1]);
         cxt.Write("info", "Cancellazione effettuata!");
-    } else if (op == "insert" && id_ute > 0 && id_rap_n > 0) {
+    } else if (op == "insert" && id_ute > 0 && id_rap > 0) {
         cmd.CommandText = "INSERT INTO tc_uterap (id_ute, id_rap, id_pro)";
-        cmd.CommandText += " VALUES ("+id_ute+","+id_rap_n+","+id_pro+")";
+        cmd.CommandText += " VALUES ("+id_ute+","+id_rap+","+id_pro+")";
         cxt.Write("info", "Inserimento effettuato!");
     }
     try {
