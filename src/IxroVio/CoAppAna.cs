@@ -33,8 +33,7 @@ namespace IxroVio
 		{
 		  string _sql = "select fisco from tt_comune "+
 		    "where id_comune="+ id_comnas ;
-		  string ret = CoDb.GetAString(conn,_sql);
-		  return ret;
+		  return CoDb.GetAString(conn,_sql);
 		}
 		//---------------------------------------------------------------------
 		public static int cttCurrent ( IDbConnection conn , CoWebContext cxt , int id_ana )
@@ -247,8 +246,8 @@ namespace IxroVio
 		    _rs += " and dt_nascita=?" ;
 		    CoDb.AddParamDate(cxt,_cmd,"?",tmp) ;
 		  }
-		  int num ;
-		  if ((num = cxt.ReadNumber("id_comnas"))>0)         _rs += " and id_comnas="+num ;
+		  int id_comnas ;
+		  if ((id_comnas = cxt.ReadNumber("id_comnas"))>0)         _rs += " and id_comnas="+id_comnas ;
 		  _rs+=" ORDER BY cognome, nome" ;
 		  string _res=String.Empty;
 		  _cmd.CommandText=_rs;
@@ -300,8 +299,8 @@ namespace IxroVio
       		      cxt.Write("page","Inserimento in Anagrafe");
 		      cxt.Write("template","ana\\anaedit.aspx");
 	            }
-	            if ((num = cxt.ReadNumber("id_comnas"))> 0)     
-	            	cxt.Write("ds_comnas",CoDb.Id2Ds(conn,"com",num, cxt.dbType)) ;
+	            if ((id_comnas = cxt.ReadNumber("id_comnas"))> 0)     
+	            	cxt.Write("ds_comnas",CoDb.Id2Ds(conn,"com",id_comnas, cxt.dbType)) ;
 	            else
 	            	cxt.Write("ds_comnas","") ;
 		  }
@@ -310,19 +309,19 @@ namespace IxroVio
 		//---------------------------------------------------------------------
 		private static bool exec_edit ( IDbConnection conn , CoWebContext cxt )
 		{
-		  int num,num2;
+		  int id_ana,id;
 	          string _rs;
                   IDbCommand _cmd=conn.CreateCommand();
-		  if ((num = cxt.ReadNumber("id_ana"))> 0)
+		  if ((id_ana = cxt.ReadNumber("id_ana"))> 0)
 		  { 
 		    _rs="SELECT codicefiscale, cognome, nome, sesso, dt_nascita, id_comnas";
 		    _rs+=", indirizzores, id_capres, id_comres, indirizzodom, id_capdom, id_comdom";
-		    _rs+=", email, telefono FROM ta_ana WHERE id_ana="+num ;
+		    _rs+=", email, telefono FROM ta_ana WHERE id_ana="+id_ana ;
 	            _cmd.CommandText=_rs;
 		    IDataReader _r=_cmd.ExecuteReader();
 		    if(_r.Read())
 		    {
-		      cxt.Write("id_ana",Convert.ToString(num));
+		      cxt.Write("id_ana",Convert.ToString(id_ana));
 		      cxt.Write("codicefiscale",_r.IsDBNull(0)?"":HttpUtility.HtmlEncode(_r.GetString(0)));
 		      cxt.Write("cognome",_r.IsDBNull(1)?"":HttpUtility.HtmlEncode(_r.GetString(1)));
 		      cxt.Write("nome",_r.IsDBNull(2)?"":HttpUtility.HtmlEncode(_r.GetString(2)));
@@ -346,20 +345,20 @@ namespace IxroVio
 		      return false;
 		    }
 		    _r.Close();
-		    if(CoDb.Exists(conn,"SELECT id_ana FROM ta_anadom WHERE id_dom="+cxt.dom+" and id_ana="+num))
-		      cxt.session.id_ana=num;
+		    if(CoDb.Exists(conn,"SELECT id_ana FROM ta_anadom WHERE id_dom="+cxt.dom+" and id_ana="+id_ana))
+		      cxt.session.id_ana=id_ana;
 		    else cxt.Write("importa","S");
 		  }
-		  if ((num2 = cxt.ReadNumber("id_comnas"))> 0)  
+		  if ((id = cxt.ReadNumber("id_comnas"))> 0)  
 		     {
-		       cxt.Write("ds_comnas",CoDb.Id2Ds(conn,"com",num2, cxt.dbType)) ;
-		       cxt.Write("cf_comnas",cfComCode(conn,num2)) ;
+		       cxt.Write("ds_comnas",CoDb.Id2Ds(conn,"com",id, cxt.dbType)) ;
+		       cxt.Write("cf_comnas",cfComCode(conn,id)) ;
 		     }
-		  if ((num2 = cxt.ReadNumber("id_capres"))> 0)     cxt.Write("ds_capres",CoDb.Id2Ds(conn,"cap",num2, cxt.dbType)) ;
-		  if ((num2 = cxt.ReadNumber("id_comres"))> 0)     cxt.Write("ds_comres",CoDb.Id2Ds(conn,"com",num2, cxt.dbType)) ;
-		  if ((num2 = cxt.ReadNumber("id_capdom"))> 0)     cxt.Write("ds_capdom",CoDb.Id2Ds(conn,"cap",num2, cxt.dbType)) ;
-		  if ((num2 = cxt.ReadNumber("id_comdom"))> 0)     cxt.Write("ds_comdom",CoDb.Id2Ds(conn,"com",num2, cxt.dbType)) ;
-		  cxt.Write("page",num==0?"Inserimento nuova anagrafica":"Modifica dati anagrafici");
+		  if ((id = cxt.ReadNumber("id_capres"))> 0)     cxt.Write("ds_capres",CoDb.Id2Ds(conn,"cap",id, cxt.dbType)) ;
+		  if ((id = cxt.ReadNumber("id_comres"))> 0)     cxt.Write("ds_comres",CoDb.Id2Ds(conn,"com",id, cxt.dbType)) ;
+		  if ((id = cxt.ReadNumber("id_capdom"))> 0)     cxt.Write("ds_capdom",CoDb.Id2Ds(conn,"cap",id, cxt.dbType)) ;
+		  if ((id = cxt.ReadNumber("id_comdom"))> 0)     cxt.Write("ds_comdom",CoDb.Id2Ds(conn,"com",id, cxt.dbType)) ;
+		  cxt.Write("page",id_ana==0?"Inserimento nuova anagrafica":"Modifica dati anagrafici");
 		  cxt.Write("template","ana\\anaedit.aspx");
 		  return true ;
 		}
@@ -367,37 +366,37 @@ namespace IxroVio
 		private static bool exec_import ( IDbConnection conn , CoWebContext cxt )
 		{
 		  IDbCommand _cmd=conn.CreateCommand();
-		  int num ;
-		  if ((num = cxt.ReadNumber("id_ana"))==0)
+		  int id_ana ;
+		  if ((id_ana = cxt.ReadNumber("id_ana"))==0)
 		    {
 		      cxt.errormsg="Codice Anagrafico Non Specificato !";
 		      return false;
 		    }
-		  if(CoDb.Exists(conn,"SELECT id_ana FROM ta_anadom WHERE id_dom="+cxt.dom+" and id_ana="+num))
+		  if(CoDb.Exists(conn,"SELECT id_ana FROM ta_anadom WHERE id_dom="+cxt.dom+" and id_ana="+id_ana))
 		    {
 		      cxt.errormsg="Codice Anagrafico Già Nel Dominio !";
 		      return false;
 		    }
-		  _cmd.CommandText="INSERT INTO ta_anadom (id_ana, id_dom) VALUES ("+num+", "+cxt.dom+")";
+		  _cmd.CommandText="INSERT INTO ta_anadom (id_ana, id_dom) VALUES ("+id_ana+", "+cxt.dom+")";
 		  _cmd.ExecuteNonQuery();
-		  cxt.session.id_ana=num;
+		  cxt.session.id_ana=id_ana;
 		  return exec_edit(conn,cxt) ;
 		}
 		//---------------------------------------------------------------------
 		private static bool exec_save ( IDbConnection conn , CoWebContext cxt )
 		{
 		    bool isNew = false ;
-		    int num1,num2,num3,num4,num5,num6;
+		    int id_ana,id_comnas,id_capres,id_comres,id_capdom,id_comdom;
 		    string _sql,values,_cognome,_nome,_codicefiscale,_sesso,_dt_nascita,_indres,_inddom,_email,_telefono;
 		    IDbCommand _cmd=conn.CreateCommand();
 		    
-		    num1= cxt.ReadNumber("id_ana");
+		    id_ana= cxt.ReadNumber("id_ana");
 		    
-		    num2= cxt.ReadNumber("id_comnas");
-		    num3= cxt.ReadNumber("id_capres");
-		    num4= cxt.ReadNumber("id_comres");
-		    num5= cxt.ReadNumber("id_capdom");
-		    num6= cxt.ReadNumber("id_comdom");
+		    id_comnas= cxt.ReadNumber("id_comnas");
+		    id_capres= cxt.ReadNumber("id_capres");
+		    id_comres= cxt.ReadNumber("id_comres");
+		    id_capdom= cxt.ReadNumber("id_capdom");
+		    id_comdom= cxt.ReadNumber("id_comdom");
 		    
 		    _codicefiscale=cxt.Read("codicefiscale");
 		    _cognome = cxt.Read("cognome");
@@ -408,39 +407,39 @@ namespace IxroVio
 		    _inddom = cxt.Read("indirizzodom");
 		    _email = cxt.Read("email");
 		    _telefono = cxt.Read("telefono");
-		    if(num1>0 && CoDb.Exists(conn,"SELECT id_ute from ts_ute where id_ana="+num1))
+		    if(id_ana>0 && CoDb.Exists(conn,"SELECT id_ute from ts_ute where id_ana="+id_ana))
 		    {
-		      string cf = CoDb.GetAString(conn,"SELECT codicefiscale from ta_ana where id_ana="+num1);
+		      string cf = CoDb.GetAString(conn,"SELECT codicefiscale from ta_ana where id_ana="+id_ana);
 		      if(cf.CompareTo(_codicefiscale)!=0)
 		      {
 		    	  cxt.errormsg="Non è consentito modificare il codice fiscale poiché l'anagrafe in questione è quella di un utente del Sistema!";
 		    	  return false;
 		      }
 		    }
-		    if(num1 == 0) {
-		    	num1 = CoDb.GetANumber(conn,"SELECT id_ana from ta_ana where codicefiscale='"+_codicefiscale.Replace("'","''")+"'");
-		    	if(num1 > 0) {
-		    		if(CoDb.Exists(conn,"SELECT id_ana from ta_anadom where id_dom="+cxt.dom+" and id_ana="+num1))
+		    if(id_ana == 0) {
+		    	id_ana = CoDb.GetANumber(conn,"SELECT id_ana from ta_ana where codicefiscale='"+_codicefiscale.Replace("'","''")+"'");
+		    	if(id_ana > 0) {
+		    		if(CoDb.Exists(conn,"SELECT id_ana from ta_anadom where id_dom="+cxt.dom+" and id_ana="+id_ana))
 		    		{
 		    			cxt.errormsg="Un anagrafe con lo stesso codice fiscale esiste gia' nel dominio!";
 		    			return false;
 		    		}
-		    		_cmd.CommandText="INSERT INTO ta_anadom (id_ana, id_dom) VALUES ("+num1+", "+cxt.dom+")";
+		    		_cmd.CommandText="INSERT INTO ta_anadom (id_ana, id_dom) VALUES ("+id_ana+", "+cxt.dom+")";
 		    		_cmd.ExecuteNonQuery();
-		    		cxt.Write("id_ana",num1);
+		    		cxt.Write("id_ana",id_ana);
 		    	}
 		    }
-		    if(num1 == 0)
+		    if(id_ana == 0)
 		    {
-			   num1=CoDb.GetANumber(conn, "SELECT max(id_ana) FROM ta_ana")+1;
+			   id_ana=CoDb.GetANumber(conn, "SELECT max(id_ana) FROM ta_ana")+1;
 			   _sql="INSERT INTO ta_ana (id_ana,sesso,dt_nascita,id_comnas,id_capres,id_comres,id_capdom,id_comdom";
-			   values = "VALUES ("+ num1 +",?, ? ,"+num2 ;
+			   values = "VALUES ("+ id_ana +",?, ? ,"+id_comnas ;
 			   CoDb.AddParam(_cmd,"?",_sesso) ;
 			   CoDb.AddParamDate(cxt,_cmd,"?",_dt_nascita) ;
-			   values+= num3>0 ? ","+num3 : ",null" ;
-			   values+= num4>0 ? ","+num4 : ",null" ;
-			   values+= num5>0 ? ","+num5 : ",null" ;
-			   values+= num6>0 ? ","+num6 : ",null" ;
+			   values+= id_capres>0 ? ","+id_capres : ",null" ;
+			   values+= id_comres>0 ? ","+id_comres : ",null" ;
+			   values+= id_capdom>0 ? ","+id_capdom : ",null" ;
+			   values+= id_comdom>0 ? ","+id_comdom : ",null" ;
 			   _sql+= ",cognome" ;  values+= ",?" ;      CoDb.AddParam(_cmd,"?",_cognome) ;
 			   _sql+= ",nome" ;     values+= ",?" ;      CoDb.AddParam(_cmd,"?",_nome) ;
 			   if(_codicefiscale.Length>0)
@@ -466,18 +465,18 @@ namespace IxroVio
 			   _sql+= ",dt_reg" ;   values+= ",?)" ;     CoDb.AddParamDate(cxt,_cmd,"?",DateTime.Now) ;
 			   _sql+= ") "+values;
 			   cxt.Write("info","Inserimento effettuato !");
-			   cxt.Write("id_ana",num1);
+			   cxt.Write("id_ana",id_ana);
 			   isNew = true ;
 		     }
 		    else
 		     {
-		    	_sql="UPDATE ta_ana SET sesso=?,dt_nascita=?,id_comnas="+num2;
+		    	_sql="UPDATE ta_ana SET sesso=?,dt_nascita=?,id_comnas="+id_comnas;
 		    	CoDb.AddParam(_cmd,"?",_sesso) ;
 		    	CoDb.AddParamDate(cxt,_cmd,"?",_dt_nascita) ;
-		    	_sql+=",id_capres="+(num3>0 ? ""+num3 : "null") ;
-		    	if(num4>0)	_sql+=",id_comres="+num4 ;
-		    	_sql+=",id_capdom="+(num5>0 ? ""+num5 : "null") ;
-		    	if(num6>0)	_sql+=",id_comdom="+num6 ;
+		    	_sql+=",id_capres="+(id_capres>0 ? ""+id_capres : "null") ;
+		    	if(id_comres>0)	_sql+=",id_comres="+id_comres ;
+		    	_sql+=",id_capdom="+(id_capdom>0 ? ""+id_capdom : "null") ;
+		    	if(id_comdom>0)	_sql+=",id_comdom="+id_comdom ;
 		    	_sql+=",cognome=?" ;    CoDb.AddParam(_cmd,"?",_cognome) ;
 		    	_sql+=",nome=?" ;       CoDb.AddParam(_cmd,"?",_nome) ;
 			if(_codicefiscale.Length>0)
@@ -504,7 +503,7 @@ namespace IxroVio
 			   _sql+=",telefono=?" ;   CoDb.AddParam(_cmd,"?",_telefono) ;
 			}
 			else _sql+=",telefono=null" ;
-		    	_sql+=",dt_reg=? WHERE id_ana="+num1 ;
+		    	_sql+=",dt_reg=? WHERE id_ana="+id_ana ;
 		    	CoDb.AddParamDate(cxt,_cmd,"?",DateTime.Now) ;
 		    	cxt.Write("info","Aggiornamento effettuato !");
 		    }
