@@ -46,7 +46,6 @@ namespace IxroVio {
       int id_tpatt = cxt.ReadNumber ("id_tpatt");
       //
       if (id_unt > 0) {
-        id_unt = cxt.ReadNumber ("id_unt");
         sql = "SELECT COUNT(*) FROM ts_unt WHERE id_ger=" + id_unt;
         if (CoDb.GetANumber (conn, sql) > 0) {  // ci sono UNITA' di sottolivello
          // visualizza le unita' che appaiono di sottolivello
@@ -136,31 +135,31 @@ namespace IxroVio {
       if (id_tpatt > 0)
         sql += " and a.id_tpatt=" + id_tpatt;
       sql += " ORDER BY e.id_unt, e.id_ris, e.id_att, e.tg_tpctr";
-		  int i, idunigt = 0, idriskt = 0, idattkt = 0;
+		  int i, curunt = 0, curris = 0, curatt = 0;
       cmd.CommandText = sql;
       IDataReader rdr = cmd.ExecuteReader ();
       xml = "<erbs>";
       // legge i dati
       for (i = 0; i < 50 && rdr.Read (); i++) {
-			  int igtid = rdr.IsDBNull (0) ? 0 : rdr.GetInt32 (0);
+			  int gerid = rdr.IsDBNull (0) ? 0 : rdr.GetInt32 (0);
 			  int erbid = rdr.IsDBNull (1) ? 0 : rdr.GetInt32 (1);
         int attid = rdr.IsDBNull (2) ? 0 : rdr.GetInt32 (2);
         String tpctr = rdr.IsDBNull (3) ? "" : rdr.GetString (3);
-        int uniid = rdr.IsDBNull (4) ? 0 : rdr.GetInt32 (4);
-			  string dsunit = rdr.IsDBNull (5) ? string.Empty : rdr.GetString (5);
+        int untid = rdr.IsDBNull (4) ? 0 : rdr.GetInt32 (4);
+			  string dsunt = rdr.IsDBNull (5) ? string.Empty : rdr.GetString (5);
 			  int risid = rdr.IsDBNull (6) ? 0 : rdr.GetInt32 (6);
-			  string dsrisk = rdr.IsDBNull (7) ? string.Empty : rdr.GetString (7);
+			  string dsris = rdr.IsDBNull (7) ? string.Empty : rdr.GetString (7);
         int waiting = rdr.IsDBNull (8) ? 0 : rdr.GetInt32 (8);
-			  string dsattk = rdr.IsDBNull (9) ? string.Empty : rdr.GetString (9);
-        if (uniid == idunigt && risid == idriskt && attid == idattkt) {
+			  string dsatt = rdr.IsDBNull (9) ? string.Empty : rdr.GetString (9);
+        if (untid == curunt && risid == curris && attid == curatt) {
           xml += "<tpctr tg='" + tpctr + "' wt='" + waiting + "'/>";
         } else {
           if (i > 0) xml += "</tpctrs></erb>";
-          idunigt = uniid; idriskt = risid; idattkt = attid;
+          curunt = untid; curris = risid; curatt = attid;
           xml += "<erb id='" + erbid + "'>";
-				  xml += "<unt id='" + uniid + "'>" + HttpUtility.HtmlEncode(dsunit) + "</unt>";
-				  xml += "<ris id='" + risid + "'>" + HttpUtility.HtmlEncode(dsrisk) + "</ris>";
-				  xml += "<att id='" + attid + "'>" + HttpUtility.HtmlEncode(dsattk) + "</att>";
+				  xml += "<unt id='" + untid + "'>" + HttpUtility.HtmlEncode(dsunt) + "</unt>";
+				  xml += "<ris id='" + risid + "'>" + HttpUtility.HtmlEncode(dsris) + "</ris>";
+				  xml += "<att id='" + attid + "'>" + HttpUtility.HtmlEncode(dsatt) + "</att>";
           xml += "<tpctrs><tpctr tg='" + tpctr + "' wt='" + waiting + "'/>";
         }
       }
@@ -203,13 +202,13 @@ namespace IxroVio {
       int attid = rdr.IsDBNull (1) ? 0 : rdr.GetInt32 (1);
       string dsatt = rdr.IsDBNull (2) ? "" : rdr.GetString (2);
       string tpctr = rdr.IsDBNull (3) ? "" : rdr.GetString (3);
-      int uniid = rdr.IsDBNull (4) ? 0 : rdr.GetInt32 (4);
-      string dsunit = rdr.IsDBNull (5) ? "" : rdr.GetString (5);
+      int untid = rdr.IsDBNull (4) ? 0 : rdr.GetInt32 (4);
+      string dsunt = rdr.IsDBNull (5) ? "" : rdr.GetString (5);
       int risid = rdr.IsDBNull (6) ? 0 : rdr.GetInt32 (6);
-      string dsrisk = rdr.IsDBNull (7) ? "" : rdr.GetString (7);
+      string dsris = rdr.IsDBNull (7) ? "" : rdr.GetString (7);
       xml = "<erb id='" + erbid + "'>";
-      xml += "<unt id='" + uniid + "'>" + HttpUtility.HtmlEncode(dsunit) + "</unt>";
-      xml += "<ris id='" + risid + "'>" + HttpUtility.HtmlEncode(dsrisk) + "</ris>";
+      xml += "<unt id='" + untid + "'>" + HttpUtility.HtmlEncode(dsunt) + "</unt>";
+      xml += "<ris id='" + risid + "'>" + HttpUtility.HtmlEncode(dsris) + "</ris>";
       xml += "<att id='" + attid + "'>" + HttpUtility.HtmlEncode(dsatt) + "</att>";
       rdr.Close ();
       // legge la lista cond. e prezzo del mese
@@ -232,10 +231,10 @@ namespace IxroVio {
       xml += "<ctrs>";
       int i;
       for (i = 0; i < 50 && rdr.Read (); i++) {
-        int ctgid = rdr.IsDBNull (0) ? 0 : rdr.GetInt32 (0);
-        string dsctg = rdr.IsDBNull (1) ? "" : rdr.GetString (1);
-        string mtctg = rdr.IsDBNull (2) ? "" : rdr.GetString (2);
-        xml += "<ctr id='" + ctgid + "' prz='" + prz + "/" + qta + "'>" + HttpUtility.HtmlEncode(dsctg) + "</ctr>";
+        int ctrid = rdr.IsDBNull (0) ? 0 : rdr.GetInt32 (0);
+        string dsctr = rdr.IsDBNull (1) ? "" : rdr.GetString (1);
+        string mtctr = rdr.IsDBNull (2) ? "" : rdr.GetString (2);
+        xml += "<ctr id='" + ctrid + "' prz='" + prz + "/" + qta + "'>" + HttpUtility.HtmlEncode(dsctr) + "</ctr>";
       }
       xml += "</ctrs></erb>";
       // chiude il DataReader
