@@ -86,19 +86,19 @@ public class CoAppSvc {
     private static bool exec_list (IDbConnection conn , CoWebContext cxt) {
 
         // l'utente e l'unita' corrente
-        int iu=Convert.ToInt32(cxt.uid);
-        int iunt=cxt.session.id_unt;
+        int id_ute=Convert.ToInt32(cxt.uid);
+        int id_unt=cxt.session.id_unt;
 
         // anagrafica corrente
-        int iana=cxt.ReadNumber("id_ana") ;
-        if(iana==0) iana=cxt.session.id_ana;
+        int id_ana=cxt.ReadNumber("id_ana") ;
+        if(id_ana==0) id_ana=cxt.session.id_ana;
 
         // la descrizione dell'unita' e il carico associato
-        if(iunt==0) {
+        if(id_unt==0) {
             cxt.ErrorDefault("Servizio senza unita' operativa!");
             return false;
         }
-        string qs= "SELECT ds_unt, tg_tpunt FROM ts_unt WHERE id_unt="+iunt;
+        string qs= "SELECT ds_unt, tg_tpunt FROM ts_unt WHERE id_unt="+id_unt;
         IDbCommand cmd= conn.CreateCommand();
         cmd.CommandText=qs;
         IDataReader rs=cmd.ExecuteReader();
@@ -117,10 +117,10 @@ public class CoAppSvc {
 
         // la parte relativa all'anagrafica e allo stato correnti
         xs+="<current_patient>";
-        xs+=mkAna(conn,iana);
-        qs="SELECT id_stato FROM tr_carico WHERE id_unt="+iunt+" and id_ana="+iana;
-        int istc=CoDb.GetANumber(conn,qs);
-        xs+=mkVerbs(conn,istc,iu,iunt,tpunt);
+        xs+=mkAna(conn,id_ana);
+        qs="SELECT id_stato FROM tr_carico WHERE id_unt="+id_unt+" and id_ana="+id_ana;
+        int id_stato=CoDb.GetANumber(conn,qs);
+        xs+=mkVerbs(conn,id_stato,id_ute,id_unt,tpunt);
         xs+="</current_patient>";
 
         // la seconda parte relativa alle anagrafiche e lo stato in carico
@@ -129,25 +129,25 @@ public class CoAppSvc {
         string queryn="SELECT count(x.id_ana)";
         string queryl="SELECT x.id_ana, x.id_stato, s.ds_stato, x.dt_stato";
         string qw=" FROM tr_carico x, tr_stato s, ta_ana a";
-        qw+=" WHERE x.id_stato=s.id_stato and x.id_unt="+iunt;
+        qw+=" WHERE x.id_stato=s.id_stato and x.id_unt="+id_unt;
         qw+=" and x.id_ana=a.id_ana";
         string qo=" ORDER BY a.cognome, a.nome";
 
         int n= CoDb.GetANumber(conn,queryn+qw);
 
 
-        Array   aan= Array.CreateInstance(typeof(int),n);
-        Array   aai= Array.CreateInstance(typeof(int),n);
-        Array   aas= Array.CreateInstance(typeof(string),n);
+        int[] id_anas= new int[n];
+        int[] id_stati= new int[n];
+        string[] ds_stati= new string[n];
 
         cmd=conn.CreateCommand();
         cmd.CommandText=queryl+qw+qo;
         rs=cmd.ExecuteReader();
         int i=0;
         for (;i<100 && rs.Read();i++) {
-            aan.SetValue(rs.GetInt32(0),i);
-            aai.SetValue(rs.GetInt32(1),i);
-            aas.SetValue(rs.GetString(2)+" ("+rs.GetDateTime(3).ToString("HH:mm")+")",i);
+            id_anas[i]=rs.GetInt32(0);
+            id_stati[i]=rs.GetInt32(1);
+            ds_stati[i]=rs.GetString(2)+" ("+rs.GetDateTime(3).ToString("HH:mm")+")";
         }
         rs.Close();
         n=i;
@@ -155,9 +155,9 @@ public class CoAppSvc {
         // la seconda parte relativa alle anagrafiche e lo stato in carico
         for (i=0;i<n;i++){
             xs+="<service_patient>";
-            xs+=mkAna(conn,(int) aan.GetValue(i));
-            xs+=mkVerbs(conn,(int)aai.GetValue(i),iu,iunt,tpunt);
-            xs+="<state>"+aas.GetValue(i)+"</state>";
+            xs+=mkAna(conn,id_anas[i]);
+            xs+=mkVerbs(conn,id_stati[i],id_ute,id_unt,tpunt);
+            xs+="<state>"+ds_stati[i]+"</state>";
             xs+="</service_patient>";
         }
 
@@ -214,27 +214,27 @@ public class CoAppSvc {
     private static bool exec_status(IDbConnection conn,CoWebContext cxt){
 
         // l'utente e l'unita' corrente
-        int iu=Convert.ToInt32(cxt.uid);
-        int iunt=cxt.session.id_unt;
+        int id_ute=Convert.ToInt32(cxt.uid);
+        int id_unt=cxt.session.id_unt;
 
         // anagrafica MANDATORY!
-        int iana=cxt.ReadNumber("id_ana") ;
-        if(iana==0){
+        int id_ana=cxt.ReadNumber("id_ana") ;
+        if(id_ana==0){
           cxt.ErrorDefault("Anagrafica non specificata!");
           return false;
         }
 
         // lo stato o verbo MANDATORY
-        int iregst=cxt.ReadNumber("id_regstato") ;
-        if(iregst==0) {
+        int id_regstato=cxt.ReadNumber("id_regstato") ;
+        if(id_regstato==0) {
             cxt.ErrorDefault("Codice registrazione stato non specificato!");
             return false;
         }
 
         // verifica consistenza del verbo (stato corrente e verbo corrispondano)
         string qs="SELECT id_statocurr, id_statonext FROM tr_regstato r, ts_uteunt uu";
-        qs+=" WHERE r.id_regstato="+iregst+" and uu.id_unt="+iunt;
-        qs+=" and uu.id_ute="+iu +" and r.id_pro>=uu.id_pro";
+        qs+=" WHERE r.id_regstato="+id_regstato+" and uu.id_unt="+id_unt;
+        qs+=" and uu.id_ute="+id_ute +" and r.id_pro>=uu.id_pro";
 
         IDbCommand cmd=conn.CreateCommand();
         cmd.CommandText=qs;
@@ -246,44 +246,44 @@ public class CoAppSvc {
           return false;
         }
 
-        int isto=rs.IsDBNull(0)?0:rs.GetInt32(0);
-        int istn=rs.IsDBNull(1)?0:rs.GetInt32(1);
+        int id_statocurr=rs.IsDBNull(0)?0:rs.GetInt32(0);
+        int id_statonext=rs.IsDBNull(1)?0:rs.GetInt32(1);
 
         rs.Close();
 
-        if(isto>0){
+        if(id_statocurr>0){
           qs="SELECT count(id_ana) FROM tr_carico";
-          qs+=" WHERE id_ana="+iana+" and id_unt="+iunt+" and id_stato="+isto;
+          qs+=" WHERE id_ana="+id_ana+" and id_unt="+id_unt+" and id_stato="+id_statocurr;
           if(CoDb.GetANumber(conn,qs)==0){
                 cxt.ErrorDefault("Operazione non registrabile!");
                 return false; // stato errato o anagrafica non presente nell'unita'
           }
 
-          qs="DELETE FROM tr_carico WHERE id_unt="+iunt+" and id_ana="+iana;
+          qs="DELETE FROM tr_carico WHERE id_unt="+id_unt+" and id_ana="+id_ana;
           cmd.CommandText=qs;
           cmd.ExecuteNonQuery();
 
         } else {
-          if(CoDb.GetANumber(conn,"SELECT count(*) FROM ta_ana WHERE id_ana="+iana)==0){
+          if(CoDb.GetANumber(conn,"SELECT count(*) FROM ta_ana WHERE id_ana="+id_ana)==0){
                 cxt.ErrorDefault("Anagrafica sconosciuta!");
                 return false; // anagrafica non presente nel sistema
           }
         }
 
-        if(istn>0){
+        if(id_statonext>0){
           qs="INSERT INTO tr_carico (id_unt, id_ana, id_stato, dt_stato, id_ute)";
-          qs+=" VALUES (" +iunt+","+iana+","+istn+",?,"+iu+")";
+          qs+=" VALUES (" +id_unt+","+id_ana+","+id_statonext+",?,"+id_ute+")";
 
           cmd.CommandText=qs;
           CoDb.AddParamDate(cxt,cmd,"@dts",DateTime.Now);
           cmd.ExecuteNonQuery();
           cmd.Parameters.Clear();
 
-          cxt.session.id_ana=iana;
+          cxt.session.id_ana=id_ana;
         }
 
         qs="INSERT INTO tr_history (id_ana, dt_history, id_unt, id_regstato, id_ute)";
-        qs+=" VALUES (" +iana+",?,"+iunt+","+iregst+","+iu+")";
+        qs+=" VALUES (" +id_ana+",?,"+id_unt+","+id_regstato+","+id_ute+")";
 
         cmd.CommandText=qs;
         CoDb.AddParamDate(cxt,cmd,"@dth",DateTime.Now);
@@ -296,19 +296,19 @@ public class CoAppSvc {
     private static bool exec_history(IDbConnection conn,CoWebContext cxt){
 
         // ana corr
-        int iana=cxt.ReadNumber("id_ana") ;
+        int id_ana=cxt.ReadNumber("id_ana") ;
 
         // l'unita' corrente
-        int iunt=cxt.session.id_unt;
+        int id_unt=cxt.session.id_unt;
 
-        if(iana==0){
+        if(id_ana==0){
             cxt.ErrorDefault("Anagrafica non specificata!");
             return false;
         }
         // la storia in carico
         string qs="SELECT h.dt_history, r.verbo";
         qs+=" FROM tr_history h, tr_regstato r WHERE h.id_regstato=r.id_regstato";
-        qs+=" and h.id_ana="+iana+" and h.id_unt="+iunt+" ORDER BY 1 DESC";
+        qs+=" and h.id_ana="+id_ana+" and h.id_unt="+id_unt+" ORDER BY 1 DESC";
         IDbCommand cmd= conn.CreateCommand();
         cmd.CommandText=qs;
         IDataReader rs=cmd.ExecuteReader();
@@ -333,7 +333,7 @@ public class CoAppSvc {
 
         // scrivo l'output
 
-        cxt.Write("nominativo",CoDb.Id2Ds(conn,"ana",iana,cxt.dbType));
+        cxt.Write("nominativo",CoDb.Id2Ds(conn,"ana",id_ana,cxt.dbType));
         cxt.Write("history_table",res);
 
         cxt.Write("page","Contatti");
