@@ -258,7 +258,7 @@ namespace IxroVio
 		{
 			Int32 i;
 			string sq, val, m;
-			Int32 cmd = -1;
+			Int32 cmd_delete = -1;
 			IDbCommand cmd_db;
 			IDataReader reader;
 			Int32 id_ute = Convert.ToInt32(cxt.uid);
@@ -282,7 +282,7 @@ namespace IxroVio
 
 			if (id_erz > 0)
 			{
-				if (cxt.ReadNumber("cmd_delete") == 1) cmd = 1; else cmd = 2;
+				if (cxt.ReadNumber("cmd_delete") == 1) cmd_delete = 1; else cmd_delete = 2;
 				sq = "SELECT id_unt, id_ris, id_ute, dt_reg, fl_stato FROM tp_erz WHERE id_erz=" + id_erz;
 				cmd_db = conn.CreateCommand();
 				cmd_db.CommandText = sq;
@@ -309,7 +309,7 @@ namespace IxroVio
 				DateTime dt_reg = reader.GetDateTime(3);
 				string fl_stato = reader.IsDBNull(4)?String.Empty:reader.GetString(4);
 				reader.Close();
-				if (cmd == 1)
+				if (cmd_delete == 1)
 				{
 					if (cxt.session.id_pro == 3 && ute != id_ute)
 					{
@@ -326,7 +326,7 @@ namespace IxroVio
 			}
 			else
 			{
-				cmd = 0;
+				cmd_delete = 0;
 				if (id_att == 0)
 				{
 					cxt.ErrorDefault("Attività non specificata!");
@@ -341,7 +341,7 @@ namespace IxroVio
 				cxt.Write("id_erz", id_erz);
 			}
 
-			if (cmd == 1)
+			if (cmd_delete == 1)
 			{
 				Int32 n = CoDb.GetANumber(conn, "SELECT count(*) FROM td_docerz WHERE id_erz=" + id_erz);
 				if(n == 0)
@@ -352,8 +352,8 @@ namespace IxroVio
 					cxt.Write("appmessage", "L'erogazione è stata eliminata!");
 					return CoAppAna.exec_card(conn, cxt);
 				}
-				string flst = CoDb.GetAString(conn, "SELECT fl_stato FROM tp_erz WHERE id_erz=" + id_erz);
-				if (flst != "A")
+				string fl_stato = CoDb.GetAString(conn, "SELECT fl_stato FROM tp_erz WHERE id_erz=" + id_erz);
+				if (fl_stato != "A")
 				{
 					cmd_db = conn.CreateCommand();
 					cmd_db.CommandText = "UPDATE tp_erz SET fl_stato='A' WHERE id_erz=" + id_erz;
@@ -373,7 +373,7 @@ namespace IxroVio
 			if ((val=cxt.Read("tm_fine")).Length == 5) tm_fine = val;
 			if ((val=cxt.Read("nota")).Length > 0) nota = val;
 			cmd_db = conn.CreateCommand();
-			if (cmd == 0)
+			if (cmd_delete == 0)
 			{
 				DateTime dx_inizio;
 				sq = "SELECT max(dt_inizio) FROM tp_erz WHERE id_unt=" + id_unt + " and id_ana=" + id_ana + " and id_att=" + id_att;
