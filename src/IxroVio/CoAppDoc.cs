@@ -21,7 +21,7 @@ namespace IxroVio
 		*/
 		public static bool Exec( IDbConnection conn, CoWebContext cxt )
 		{
-			Hashtable ht = new Hashtable( 20, (float) 0.5 );
+			Hashtable ht = new Hashtable( 20, 0.5f );
 			ht.Add("tpdoc", 0);	// richiama pagina gestione tipi documento
 			ht.Add("tmplt", 1);	// richiama pagina gestione template
 			ht.Add("edit_new",2);// richiama pagina gestione nuovo documento in base all'id_erz ed id_fas
@@ -31,8 +31,7 @@ namespace IxroVio
 			ht.Add("status", 6);// Funzione di protezione documento
 			ht.Add("link", 7);	// Funzione di LINK documento a erogazione in Scheda cartella
 			ht.Add("show", 8);	// Funzione di visualizzazione documento
-			Object Ob = (Object) cxt.prm;
-			int	iKey = (Ob==null || ht[Ob]==null)? -1 : (Int32) ht[Ob];
+			int	iKey = (cxt.prm==null || ht[cxt.prm]==null)? -1 : (Int32) ht[cxt.prm];
 			switch ( iKey )
 			{	// SWITCH KEY, return..()
 				case 0: return exec_tpdoc(conn, cxt);
@@ -144,8 +143,8 @@ namespace IxroVio
 				{
 					file.Delete();
 				}
-				catch( Exception ex2 )
-				{	CoDb.WriteLog( conn, cxt, "Errore ["+ex2.Message+"] durante la cancellazione del file: "+file.Name, 3 );		}
+				catch( Exception ex )
+				{	CoDb.WriteLog( conn, cxt, "Errore ["+ex.Message+"] durante la cancellazione del file: "+file.Name, CoDb.MSG_TYPE.EXCEPTION );		}
 				cnt++;
 			}
 			return cnt;		// ***RETURN-COUNTER***
@@ -211,12 +210,12 @@ namespace IxroVio
 					{
 					case "param": case "string": case "number": case "date":
 					case "texts": case "textm": case "textl":
-						id_val = Convert.ToString(iterator.Current.Value);
+						id_val = iterator.Current.Value;
 						break;
 					case "select": case "lookup":
-						id_val = Convert.ToString(iterator.Current.Value);
+						id_val = iterator.Current.Value;
 						if( iterator.Current.MoveToAttribute("cd",navDoc.NamespaceURI) )
-							id_cod = Convert.ToString(iterator.Current.Value);
+							id_cod = iterator.Current.Value;
 						break;
 					case "check":
 						break;
@@ -228,7 +227,7 @@ namespace IxroVio
 							if( iterator.Current.MoveToAttribute("file",navDoc.NamespaceURI) )
 							{	// save file name into 'old' value
 								XmlNode file = xDocTpd.CreateNode( XmlNodeType.Attribute, "old", xDocTpd.NamespaceURI );
-								file.Value = Convert.ToString(iterator.Current.Value);
+								file.Value = iterator.Current.Value;
 								node.Attributes.SetNamedItem( file );
 								// save file path into 'path' value
 								XmlNode path = xDocTpd.CreateNode( XmlNodeType.Attribute, "path", xDocTpd.NamespaceURI );
@@ -1082,7 +1081,7 @@ namespace IxroVio
 		{
 			// check required fields
 			string sqlstr;
-			string sFms;
+			string xml;
 			int id_doc = cxt.ReadNumber("id_doc");
 			if( id_doc == 0 )
 			{
@@ -1096,34 +1095,33 @@ namespace IxroVio
 			// Find the document type for the list of available templates
 			sqlstr  = "SELECT td.id_tmplt FROM td_doc d, td_tpdoc td";
 			sqlstr += " WHERE d.id_doc="+id_doc+" and d.id_tpdoc=td.id_tpdoc";
-			int dbd_tmplt = CoDb.GetANumber(conn,sqlstr);
-			if( dbd_tmplt == 0 )
+			int tpdoc_tmplt = CoDb.GetANumber(conn,sqlstr);
+			if( tpdoc_tmplt == 0 )
 			{
 				cxt.ErrorDefault("Il Documento specificato e' inesistente");
 				return false;	// ***ERROR-RETURN
 			}
-			if( id_tmplt == 0 )	id_tmplt = dbd_tmplt;
+			if( id_tmplt == 0 )	id_tmplt = tpdoc_tmplt;
 			sqlstr = "SELECT xml_tmplt FROM td_tmplt WHERE id_tmplt="+id_tmplt;
-			sFms = CoDb.GetAString(conn, sqlstr);
-			if( sFms.Length == 0 )
+			xml = CoDb.GetAString(conn, sqlstr);
+			if( xml.Length == 0 )
 			{
 				cxt.ErrorDefault("Il Template selezionato e' inesistente");
 				return false;	// ***ERROR-RETURN
 			}
-			cxt.Write("xsl_tmplt",sFms.Replace("(%lres%)",cxt.resLogicalPath));
+			cxt.Write("xsl_tmplt",xml.Replace("(%lres%)",cxt.resLogicalPath));
 			// get XML in document
 			sqlstr = "SELECT xml_doc FROM td_doc WHERE id_doc="+id_doc;
-			sFms = CoDb.GetAString(conn, sqlstr);
-			if( sFms.Length == 0 )
+			xml = CoDb.GetAString(conn, sqlstr);
+			if( xml.Length == 0 )
 			{
 				cxt.ErrorDefault("Il Documento e' vuoto!");
 				return false;	// ***ERROR-RETURN
 			}
-			cxt.Write("xml_doc",sFms.Replace("(%lres%)",cxt.resLogicalPath));
+			cxt.Write("xml_doc",xml.Replace("(%lres%)",cxt.resLogicalPath));
 			// prepare the template options
-			sqlstr = "SELECT id_tmplt, ds_tmplt FROM td_tmplt WHERE id_tmplt="+dbd_tmplt+" or id_dom IS NULL";
-			string tpl = CoDb.MakeOptionList(conn,sqlstr,id_tmplt, true);
-			cxt.Write("template_option_list",tpl);
+			sqlstr = "SELECT id_tmplt, ds_tmplt FROM td_tmplt WHERE id_tmplt="+tpdoc_tmplt+" or id_dom IS NULL";
+			cxt.Write("template_option_list",CoDb.MakeOptionList(conn,sqlstr,id_tmplt, true));
 			// Prepare the return template
 			cxt.tmplMain = "doc\\docview.aspx";
 			return true;
