@@ -122,7 +122,7 @@ private static bool exec_ioop_management(IDbConnection conn, CoWebContext cxt) {
 
       nodeIter=xmlNav.Select("/edit/r/f[@n='DS']");
       if(!nodeIter.MoveNext()) goto exit_update;
-      string ds_ioop=Convert.ToString(nodeIter.Current.Value);
+      string ds_ioop=nodeIter.Current.Value;
 
       nodeIter=xmlNav.Select("/edit/r/f[@n='UNT']");if(!nodeIter.MoveNext()) goto exit_update;
       int id_unt=CoApp.utString2Number(nodeIter.Current.Value);
@@ -131,16 +131,16 @@ private static bool exec_ioop_management(IDbConnection conn, CoWebContext cxt) {
       int id_pro=CoApp.utString2Number(nodeIter.Current.Value);
 
       nodeIter=xmlNav.Select("/edit/r/f[@n='MODE']");if(!nodeIter.MoveNext()) goto exit_update;
-      string mode=Convert.ToString(nodeIter.Current.Value);
+      string mode=nodeIter.Current.Value;
 
       nodeIter=xmlNav.Select("/edit/r/f[@n='PARAM']");if(!nodeIter.MoveNext()) goto exit_update;
-      string param=Convert.ToString(nodeIter.Current.Value);
+      string param=nodeIter.Current.Value;
 
       nodeIter=xmlNav.Select("/edit/r/f[@n='TARGET']");if(!nodeIter.MoveNext()) goto exit_update;
-      string target=Convert.ToString(nodeIter.Current.Value);
+      string target=nodeIter.Current.Value;
 
       nodeIter=xmlNav.Select("/edit/r/f[@n='VALUE']");if(!nodeIter.MoveNext()) goto exit_update;
-      string value=Convert.ToString(nodeIter.Current.Value);
+      string value=nodeIter.Current.Value;
 
       if(op.CompareTo("update")==0 && id_ioop>0) {
          q1="UPDATE tx_ioop SET ";
@@ -225,11 +225,9 @@ private static bool exec_ioop_management(IDbConnection conn, CoWebContext cxt) {
    xml+="<field set='0' post='N' id='ID' label='#' type='number'/>";
    xml+="<field set='1' post='S' id='DS' label='Operazione' type='icstring' length='100' mandatory='S'/>";
    xml+="<field set='2' post='S' id='UNT' label='Unità' type='select' mandatory='S'>";
-      q2=CoDb.MakeOptionList(conn,"select id_unt, ds_unt FROM ts_unt WHERE id_dom="+cxt.dom+" order by 2",0,false);
-      xml+=q2+"</field>";
+      xml+=CoDb.MakeOptionList(conn,"select id_unt, ds_unt FROM ts_unt WHERE id_dom="+cxt.dom+" order by 2",0,false)+"</field>";
    xml+="<field set='3' post='S' id='PRO' label='Profilo' type='select' mandatory='S'>";
-      q2=CoDb.MakeOptionList(conn,"select id_pro, ds_pro FROM ts_pro order by 2",0,true);
-      xml+=q2+"</field>";
+      xml+=CoDb.MakeOptionList(conn,"select id_pro, ds_pro FROM ts_pro order by 2",0,true)+"</field>";
    xml+="<field set='4' post='S' id='MODE' label='Modo' type='string' length='1'/>";
    xml+="<field set='5' post='S' id='PARAM' label='Parametri' type='icstring' length='255'/>";
    xml+="<field set='6' post='S' id='TARGET' label='Target' type='icstring' length='255'/>";
