@@ -41,7 +41,7 @@ public class CoApp {
   public static bool utIsNumber(string s) {
     try {
       if (s==null || s.Length==0) return false;
-      int i=Int32.Parse(s);
+      Int32.Parse(s);
       return true;
     } catch (Exception) {
       return false;
@@ -220,7 +220,7 @@ public class CoAppWelcome {
      info.Close();
      if (cxt.session.id_pro<id_pro) 
        CoDb.WriteLog(conn, cxt,"BETA) id_pro #"+cxt.session.id_pro
-	+ " non consistente con "+id_pro+" in nuova risorsa "+id_ris,1);
+	+ " non consistente con "+id_pro+" in nuova risorsa "+id_ris,CoDb.MSG_TYPE.NOTIFY);
    }
    else {
      cxt.ErrorDefault("Risorsa specificata non valida");
@@ -269,7 +269,7 @@ public class CoAppWelcome {
      id_pro=info.IsDBNull(1)?0:info.GetInt32(1);
      if (cxt.session.id_pro<id_pro) 
        CoDb.WriteLog(conn, cxt,"BETA) id_pro #"+cxt.session.id_pro
-	+ " non consistente con "+id_pro+" in nuova unità "+id_unt+" per risorsa "+id_ris,1);
+	+ " non consistente con "+id_pro+" in nuova unità "+id_unt+" per risorsa "+id_ris,CoDb.MSG_TYPE.NOTIFY);
      info.Close();
    }
    else id_ris=cxt.session.id_ris;

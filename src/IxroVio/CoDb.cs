@@ -361,24 +361,24 @@ namespace IxroVio
 
 	static public void AddParam(IDbCommand cmd, string name, string value)
 	{
-		IDataParameter pDate = cmd.CreateParameter();
-		pDate.ParameterName = name;
-		pDate.Value = value;
-		cmd.Parameters.Add(pDate);
+		IDataParameter param = cmd.CreateParameter();
+		param.ParameterName = name;
+		param.Value = value;
+		cmd.Parameters.Add(param);
 	}
 	static public void AddParam(IDbCommand cmd, string name, int value)
 	{
-		IDataParameter pDate = cmd.CreateParameter();
-		pDate.ParameterName = name;
-		pDate.Value = value;
-		cmd.Parameters.Add(pDate);
+		IDataParameter param = cmd.CreateParameter();
+		param.ParameterName = name;
+		param.Value = value;
+		cmd.Parameters.Add(param);
 	}
 	static public void AddParam(IDbCommand cmd, string name, double value)
 	{
-		IDataParameter pDate = cmd.CreateParameter();
-		pDate.ParameterName = name;
-		pDate.Value = value;
-		cmd.Parameters.Add(pDate);
+		IDataParameter param = cmd.CreateParameter();
+		param.ParameterName = name;
+		param.Value = value;
+		cmd.Parameters.Add(param);
 	}
 	static public void AddParam(IDbCommand cmd, string name, DateTime value)
 	{

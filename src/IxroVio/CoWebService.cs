@@ -23,7 +23,7 @@ namespace IxroVio
      */
     public class CoWebService
     {
-        #region delegate
+        #region members
 
         public static CoWebServer cws = new CoWebServer();
 
@@ -33,7 +33,7 @@ namespace IxroVio
 
         public int logLevel;
 
-		#endregion delegate
+		#endregion members
 
 		#region rendering
 
@@ -360,7 +360,6 @@ namespace IxroVio
                             rprint (cBuffer.Substring(0, i));
 
                         string sNome = cBuffer.Substring (i + 2, j - (i + 2)) ;
-                        sNome.Trim () ;
 
                         String s;
                         cBuffer = cBuffer.Substring (j + 2) ;
@@ -415,7 +414,6 @@ namespace IxroVio
 								rprint (s);
 							else if (!renderTransform (cXSL[0].Trim(), cXSL[1].Trim()))
 								rprint (s);
-							else {}
 						}
 
 						/* Oggetti speciali.  Nome oggetto comincia con '_' 
