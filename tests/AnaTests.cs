@@ -68,6 +68,15 @@ namespace IxroVio.Tests
 		}
 
 		[Fact]
+		public void Save_GivesPatientsSavedTogetherIdsOfTheirOwn()
+		{
+			string[] cf = new string[8];
+			for (int i = 0; i < cf.Length; i++) cf[i] = Web.NewCf();
+			Web.Together(cf.Length, (user, i) => user.Post("ana", "save", "codicefiscale=" + cf[i], "cognome=INSIEME", "nome=PROVA", "sesso=F", "dt_nascita=02/03/1990"));
+			Assert.Equal(cf.Length, Web.Number("SELECT count(*) FROM ta_ana WHERE codicefiscale IN ('" + string.Join("','", cf) + "')"));
+		}
+
+		[Fact]
 		public void Save_RefusesChangingTheCodiceFiscaleOfASystemUser()
 		{
 			string page = new Web().Post("ana", "save", "id_ana=1", "codicefiscale=XXXXXX00X00X000X", "cognome=ROSSI", "nome=MARIO", "sesso=M", "dt_nascita=01/01/1980");

@@ -163,6 +163,14 @@ namespace IxroVio.Tests
 		}
 
 		[Fact]
+		public void Log_KeepsEveryEntryOfRequestsMadeTogether()
+		{
+			int before = Web.Number("SELECT count(*) FROM tl_log");
+			Web.Together(8, (user, i) => user.Post("welcome", "start", "start_id=40"));
+			Assert.Equal(before + 8, Web.Number("SELECT count(*) FROM tl_log"));
+		}
+
+		[Fact]
 		public void Ses_ListsSessionsAndRefusesDeletingTheCurrentOne()
 		{
 			Web old = new Web();

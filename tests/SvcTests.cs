@@ -108,6 +108,14 @@ namespace IxroVio.Tests
 		}
 
 		[Fact]
+		public void Save_GivesFascicoliSavedTogetherIdsOfTheirOwn()
+		{
+			int id = new Web().NewPatient("FASCICOLI");
+			Web.Together(8, (user, i) => user.Post("fas", "save", "id_ana=" + id, "ds_fas=Insieme"));
+			Assert.Equal(8, Web.Number("SELECT count(*) FROM td_fas WHERE id_ana=" + id));
+		}
+
+		[Fact]
 		public void Save_AnnulsAFascicoloWithDocumentsAndRefusesAnotherUnit()
 		{
 			Web web = new Web();
@@ -150,8 +158,19 @@ namespace IxroVio.Tests
 			int erz = Web.Number("SELECT MAX(id_erz) FROM tp_erz");
 			Assert.Contains("due volte la stessa attivita'", Web.Error(web.Post("erz", "save", "id_ana=" + id, "id_att=1", oggi, "tm_inizio=16:00")));
 			Assert.Contains("Attività non specificata", Web.Error(Web.WithProfile(2).Post("erz", "save", "id_ana=" + id)));
+			Assert.Contains("due volte la stessa attivita'", Web.Error(web.Post("erz", "save", "id_ana=" + id, "id_att=1", "dt_fine=01/01/2027", "tm_fine=12:00")));
 			web.Post("erz", "save", "id_erz=" + erz, "id_ana=" + id, "nota=aggiornata", "dt_fine=01/01/2027", "tm_fine=12:00");
 			Assert.Equal("aggiornata", Web.Db("SELECT nota FROM tp_erz WHERE id_erz=" + erz));
+		}
+
+		[Fact]
+		public void Save_GivesErogazioniSavedTogetherIdsOfTheirOwn()
+		{
+			Web web = new Web();
+			int[] ana = new int[8];
+			for (int i = 0; i < ana.Length; i++) ana[i] = web.NewPatient("EROGAZIONI");
+			Web.Together(ana.Length, (user, i) => user.Post("erz", "save", "id_ana=" + ana[i], "id_att=1"));
+			Assert.Equal(ana.Length, Web.Number("SELECT count(*) FROM tp_erz WHERE id_ana IN (" + string.Join(",", ana) + ")"));
 		}
 
 		[Fact]

@@ -61,6 +61,15 @@ namespace IxroVio.Tests
 			return x + "</r></edit>";
 		}
 
+		/// <summary>Le richieste di n utenti, ognuno col suo browser, fatte nello stesso momento.</summary>
+		public static void Together(int n, Action<Web, int> request)
+		{
+			System.Threading.Thread[] threads = new System.Threading.Thread[n];
+			for (int i = 0; i < n; i++) { int k = i; Web user = new Web(); threads[i] = new System.Threading.Thread(() => request(user, k)); }
+			foreach (System.Threading.Thread t in threads) t.Start();
+			foreach (System.Threading.Thread t in threads) t.Join();
+		}
+
 		public string Get(string path) { return Send(new HttpRequestMessage(HttpMethod.Get, path)); }
 
 		/// <summary>Il messaggio d'errore della pagina, vuoto se non ce n'e'.</summary>

@@ -82,7 +82,7 @@ namespace IxroVio
 		   string _cognome = _r.IsDBNull(0)? "" : _r.GetString(0) ;
 		   string _nome = _r.IsDBNull(1)? "" : _r.GetString(1) ;
 		   string _sesso = _r.IsDBNull(2)? "" : _r.GetString(2) ;
-		   DateTime _dt_nascita = _r.IsDBNull(3)? DateTime.Now : _r.GetDateTime(3) ;
+		   string _dt_nascita = _r.IsDBNull(3)? "" : _r.GetDateTime(3).ToString("dd/MM/yyyy") ;
 		   int _id_comnas = _r.IsDBNull(4)? 0 : _r.GetInt32(4) ;
 		   string _codicefiscale = _r.IsDBNull(5)? "" : _r.GetString(5) ;
 		   string _indresidenza = _r.IsDBNull(6)? "" : _r.GetString(6) ;
@@ -95,25 +95,25 @@ namespace IxroVio
 		   string _telefono = _r.IsDBNull(13)? "" : _r.GetString(13) ;
 		   _r.Close();
 		   ret = "<ana id='"+id_ana+"'>" ;
-		   ret += "<codicefiscale>"+_codicefiscale+"</codicefiscale>" ;
-		   ret += "<cognome>"+_cognome+"</cognome>" ;
-		   ret += "<nome>"+_nome+"</nome>" ;
-		   ret += "<sesso>"+_sesso+"</sesso>" ;
-		   ret += "<dt_nascita>"+_dt_nascita.ToString("dd/MM/yyyy")+"</dt_nascita>" ;
-		   ret += "<comnas id='"+_id_comnas+"'>"+CoDb.Id2Ds(conn,"com",
-		                              _id_comnas, cxt.dbType)+"</comnas>" ;
-		   ret += "<comres id='"+_id_comres+"'>"+CoDb.Id2Ds(conn,"com",
-		                              _id_comres, cxt.dbType)+"</comres>" ;
-		   ret += "<indres>"+_indresidenza+"</indres>" ;
-		   ret += "<capres id='"+_id_capres+"'>"+CoDb.Id2Ds(conn,"cap",
-		                              _id_capres, cxt.dbType)+"</capres>" ;
-		   ret += "<comdom id='"+_id_comdom+"'>"+CoDb.Id2Ds(conn,"com",
-		                              _id_comdom, cxt.dbType)+"</comdom>" ;
-		   ret += "<inddom>"+_inddomicilio+"</inddom>" ;
-		   ret += "<capdom id='"+_id_capdom+"'>"+CoDb.Id2Ds(conn,"cap",
-		                              _id_capdom, cxt.dbType)+"</capdom>" ;
-		   ret += "<email>"+_email+"</email>" ;
-		   ret += "<telefono>"+_telefono+"</telefono>" ;
+		   ret += "<codicefiscale>"+HttpUtility.HtmlEncode(_codicefiscale)+"</codicefiscale>" ;
+		   ret += "<cognome>"+HttpUtility.HtmlEncode(_cognome)+"</cognome>" ;
+		   ret += "<nome>"+HttpUtility.HtmlEncode(_nome)+"</nome>" ;
+		   ret += "<sesso>"+HttpUtility.HtmlEncode(_sesso)+"</sesso>" ;
+		   ret += "<dt_nascita>"+_dt_nascita+"</dt_nascita>" ;
+		   ret += "<comnas id='"+_id_comnas+"'>"+HttpUtility.HtmlEncode(CoDb.Id2Ds(conn,"com",
+		                              _id_comnas, cxt.dbType))+"</comnas>" ;
+		   ret += "<comres id='"+_id_comres+"'>"+HttpUtility.HtmlEncode(CoDb.Id2Ds(conn,"com",
+		                              _id_comres, cxt.dbType))+"</comres>" ;
+		   ret += "<indres>"+HttpUtility.HtmlEncode(_indresidenza)+"</indres>" ;
+		   ret += "<capres id='"+_id_capres+"'>"+HttpUtility.HtmlEncode(CoDb.Id2Ds(conn,"cap",
+		                              _id_capres, cxt.dbType))+"</capres>" ;
+		   ret += "<comdom id='"+_id_comdom+"'>"+HttpUtility.HtmlEncode(CoDb.Id2Ds(conn,"com",
+		                              _id_comdom, cxt.dbType))+"</comdom>" ;
+		   ret += "<inddom>"+HttpUtility.HtmlEncode(_inddomicilio)+"</inddom>" ;
+		   ret += "<capdom id='"+_id_capdom+"'>"+HttpUtility.HtmlEncode(CoDb.Id2Ds(conn,"cap",
+		                              _id_capdom, cxt.dbType))+"</capdom>" ;
+		   ret += "<email>"+HttpUtility.HtmlEncode(_email)+"</email>" ;
+		   ret += "<telefono>"+HttpUtility.HtmlEncode(_telefono)+"</telefono>" ;
 		   ret += "</ana>" ;
 		   return ret ;
 		}
@@ -431,7 +431,7 @@ namespace IxroVio
 		    }
 		    if(id_ana == 0)
 		    {
-			   id_ana=CoDb.GetANumber(conn, "SELECT max(id_ana) FROM ta_ana")+1;
+			   id_ana=CoDb.NewId(conn, "SELECT max(id_ana) FROM ta_ana");
 			   _sql="INSERT INTO ta_ana (id_ana,sesso,dt_nascita,id_comnas,id_capres,id_comres,id_capdom,id_comdom";
 			   values = "VALUES ("+ id_ana +",?, ? ,"+id_comnas ;
 			   CoDb.AddParam(_cmd,"?",_sesso) ;

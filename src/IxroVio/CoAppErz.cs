@@ -181,6 +181,7 @@ namespace IxroVio
 				reader = cmd.ExecuteReader();
 				if (!reader.Read())
 				{
+					reader.Close();
 					cxt.ErrorDefault("Erogazione inesistente!");
 					return false;
 				}
@@ -289,6 +290,7 @@ namespace IxroVio
 				reader = cmd_db.ExecuteReader();
 				if (!reader.Read())
 				{
+					reader.Close();
 					cxt.ErrorDefault("Erogazione inesistente!");
 					return false;
 				}
@@ -337,7 +339,7 @@ namespace IxroVio
 					cxt.ErrorDefault("Anagrafica non specificata!");
 					return false;
 				}
-				id_erz = CoDb.GetANumber(conn, "SELECT max(id_erz) FROM tp_erz") + 1;
+				id_erz = CoDb.NewId(conn, "SELECT max(id_erz) FROM tp_erz");
 				cxt.Write("id_erz", id_erz);
 			}
 
@@ -382,9 +384,10 @@ namespace IxroVio
 				if (reader.Read() && !reader.IsDBNull(0))
 				{
 					dx_inizio = reader.GetDateTime(0);
-					if((dt_fine.Length == 10 && dx_inizio >= DateTime.Parse(dt_inizio))
-						|| (dt_fine.Length != 10 && dx_inizio >= DateTime.Now.Date))
+					if((dt_inizio.Length == 10 && dx_inizio >= DateTime.Parse(dt_inizio))
+						|| (dt_inizio.Length != 10 && dx_inizio >= DateTime.Now.Date))
 					{
+						reader.Close();
 						cxt.ErrorDefault("Il Sistema non permette di registrare due volte la stessa attivita' allo stesso paziente nello stesso giorno e nella stessa unita' operativa!");
 						return false;
 					}

@@ -109,6 +109,7 @@ namespace IxroVio {
         cmd.CommandText = q;
         rdr  = cmd.ExecuteReader();
         if (!rdr.Read()) {
+          rdr.Close();
           cxt.ErrorDefault("Fascicolo inesistente!");
           return false;
         }
@@ -184,7 +185,7 @@ namespace IxroVio {
           cxt.ErrorDefault("Anagrafica non specificata!");
           return false;
         }
-        id_fas = CoDb.GetANumber(conn,"SELECT max(id_fas) FROM td_fas") + 1;
+        id_fas = CoDb.NewId(conn,"SELECT max(id_fas) FROM td_fas");
         cxt.Write("id_fas",id_fas);
       }
       if (cmd_delete==1) {

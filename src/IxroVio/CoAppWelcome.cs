@@ -152,6 +152,7 @@ public class CoAppWelcome {
 	+ " non consistente con "+id_pro+" in nuova risorsa "+id_ris,CoDb.MSG_TYPE.NOTIFY);
    }
    else {
+     info.Close();
      cxt.ErrorDefault("Risorsa specificata non valida");
      return false;
    }
@@ -166,6 +167,7 @@ public class CoAppWelcome {
    cmd.CommandText = sql;
    info = cmd.ExecuteReader();
    if (!info.Read()) {
+     info.Close();
      cxt.ErrorDefault("Unità specificata non valida");
      return false;
    }
@@ -191,15 +193,16 @@ public class CoAppWelcome {
      cmd.CommandText = sql;
      info = cmd.ExecuteReader();
      if (!info.Read()) {
+       info.Close();
        cxt.ErrorDefault("Non esistono risorse abilitate per l'utente in questa unità!");
        return false;
      }
      id_ris=info.IsDBNull(0)?0:info.GetInt32(0);
      id_pro=info.IsDBNull(1)?0:info.GetInt32(1);
+     info.Close();
      if (cxt.session.id_pro<id_pro) 
        CoDb.WriteLog(conn, cxt,"BETA) id_pro #"+cxt.session.id_pro
 	+ " non consistente con "+id_pro+" in nuova unità "+id_unt+" per risorsa "+id_ris,CoDb.MSG_TYPE.NOTIFY);
-     info.Close();
    }
    else id_ris=cxt.session.id_ris;
 

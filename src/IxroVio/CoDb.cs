@@ -206,6 +206,20 @@ namespace IxroVio
 		return(result);
 	}
 	
+	//ultimo id dato per ogni query di massimo: due richieste concorrenti non ricevono mai lo stesso id
+	static System.Collections.Generic.Dictionary<string, int> lastIds=new System.Collections.Generic.Dictionary<string, int>();
+
+	static public int NewId(IDbConnection conn, string query)
+	{
+		lock(lastIds)
+		{
+			int last, id=GetANumber(conn, query)+1;
+			if(lastIds.TryGetValue(query, out last) && last>=id) id=last+1;
+			lastIds[query]=id;
+			return(id);
+		}
+	}
+	
 	static public string GetAString(IDbConnection conn, string query)
 	{
 		string result=string.Empty;
@@ -289,7 +303,7 @@ namespace IxroVio
 
 	static public bool WriteLog(IDbConnection conn, CoWebContext cxt, string msg, int type)
 	{
-		int id=GetANumber(conn, "select max(id_log) from tl_log")+1;
+		int id=NewId(conn, "select max(id_log) from tl_log");
 		IDbCommand cmd=conn.CreateCommand();
 		cmd.CommandText="INSERT INTO tl_log (id_log, dt_log, id_ute, id_app, type, param, addr)";
 		cmd.CommandText+=" VALUES ("+id+",?,"+cxt.uid+","+cxt.session.id_app+","+type+",?,?)";

@@ -25,6 +25,10 @@ public class CoWeb {
          return(false);
       }
 
+      finally {
+         web.Dispose();
+      }
+
       return(true);
    }
 

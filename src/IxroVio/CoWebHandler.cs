@@ -86,7 +86,7 @@ namespace IxroVio
 			{
 				// in questo caso non si riesce a fare l'output del messaggio di errore con flush
 				httpcontext.Response.Write("<h1>Errore</h1>\n<h2>"+e.ToString()+"</h2>\n<hr>\n");
-				for( int i=0; i<paginamaster.cxt.coll.Count-1; i++)
+				for( int i=0; i<paginamaster.cxt.coll.Count; i++)
 					httpcontext.Response.Write("<p>"+paginamaster.cxt.coll[i]+"</p>\n");
 			}
 		}

@@ -311,7 +311,7 @@ namespace IxroVio
 			}
 
 			// Apertura del file sul filesystem e lettura riga per riga
-			StreamReader sr = File.OpenText (cTemplate);
+			using (StreamReader sr = File.OpenText (cTemplate)) {
 
 			if (segment != null && segment != String.Empty)
 			{
@@ -530,6 +530,7 @@ namespace IxroVio
 
 			// Chiusura del reader.
 			sr.Close();
+			}
 
 			return true;
         }
