@@ -47,6 +47,7 @@ namespace IxroVio.Tests
 			string page = web.Post("acm", "movs", "rap=" + rap, Mov("insert", "", "10/03/2026", "100,5", "Versamento"));
 			Assert.Contains("Inserimento effettuato", page);
 			Assert.Contains("<td title=\"\">Versamento</td>", page);
+			Assert.Contains("</option>\n</SELECT>", page);
 			web.Post("acm", "movs", "rap=" + rap, Mov("insert", "", "11/03/2026", "-20", "Prelievo"));
 			page = web.Post("acm", "movs", "rap=" + rap, "dtip=01/03/2026", "dtfp=31/03/2026", "saldo=S");
 			Assert.Contains("2 movimenti trovati", page);
@@ -62,6 +63,17 @@ namespace IxroVio.Tests
 			page = Web.WithProfile(3).Post("acm", "movs", "rap=" + rap, Mov("insert", "", "12/03/2026", "1", "Abusivo"));
 			Assert.Contains("diritti sufficienti", page);
 			Assert.Equal(0, Web.Number("SELECT count(*) FROM tc_mov WHERE des='Abusivo'"));
+		}
+
+		[Fact]
+		public void Movs_SaysMoreFollowOnlyPastThe250Shown()
+		{
+			Web web = new Web();
+			int rap = NewAccount(web, "Conto pieno");
+			Web.Db("INSERT INTO tc_mov (id_rap, id_mov, dt_ope, dt_val, importo, conto) SELECT " + rap + ", seq, '2026-04-01', '2026-04-01', 1, 'CASSA' FROM seq_1_to_250");
+			Assert.Contains("<h3>250 movimenti trovati</h3>", web.Post("acm", "movs", "rap=" + rap, "dtip=01/04/2026", "dtfp=30/04/2026"));
+			Web.Db("INSERT INTO tc_mov (id_rap, id_mov, dt_ope, dt_val, importo, conto) VALUES (" + rap + ", 251, '2026-04-02', '2026-04-02', 1, 'CASSA')");
+			Assert.Contains("<h3>250 movimenti trovati (segue...)</h3>", web.Post("acm", "movs", "rap=" + rap, "dtip=01/04/2026", "dtfp=30/04/2026"));
 		}
 
 		[Fact]
@@ -118,6 +130,14 @@ namespace IxroVio.Tests
 			Assert.Contains("<td>Attivita &lt;b&gt;brevi&lt;/b&gt;</td>", Web.WithProfile(3).Post("xio", "list"));
 			web.Post("xio", "ioop", Op("Solo amministratori", 1, "SELECT 1"));
 			Assert.DoesNotContain("Solo amministratori", Web.WithProfile(3).Post("xio", "list"));
+		}
+
+		[Fact]
+		public void Ioop_GivesOperationsInsertedTogetherIdsOfTheirOwn()
+		{
+			int before = Web.Number("SELECT count(*) FROM tx_ioop");
+			Web.Together(8, (user, i) => user.Post("xio", "ioop", Op("Insieme", 3, "SELECT " + i)));
+			Assert.Equal(before + 8, Web.Number("SELECT count(*) FROM tx_ioop"));
 		}
 
 		[Fact]

@@ -75,6 +75,7 @@ namespace IxroVio.Tests
 			int ana = web.NewPatient("NUOVOUTENTE");
 			string page = web.Post("cfg", "ute", "dom=1", Web.Edit("insert", "", "ID_ANA=" + ana, "NOTA=nuovo"));
 			Assert.Contains("NUOVOUTENTE PROVA", page);
+			Assert.Contains("</option>\n</SELECT>", page);
 			int ute = Web.Number("SELECT id_ute FROM ts_ute WHERE id_ana=" + ana);
 			web.Post("cfg", "ute", Web.Edit("update", "" + ute, "ID_ANA=" + ana, "NOTA=cambiata"));
 			Assert.Equal("cambiata", Web.Db("SELECT nota FROM ts_ute WHERE id_ute=" + ute));

@@ -160,7 +160,7 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
 // ---------------------------------------------------------
     xml = "\n<SELECT name ='rap' onchange='fSubmit(frm,\"acm\",\"movs\")'>\n";
     xml += CoDb.MakeOptionList(conn, "select r.id_rap, r.ds_rap from tc_uterap ur, tc_rap r where ur.id_ute="+cxt.uid+" and ur.id_rap=r.id_rap and ur.id_pro<=4 order by 2", rap, false);
-    xml += "\n<SELECT>\n";
+    xml += "\n</SELECT>\n";
     cxt.Write("elenco", xml);
 
     if (rap > 0) id_pro = CoDb.GetANumber(conn, "select id_pro from tc_uterap where id_ute="+cxt.uid+" and id_rap="+rap);
@@ -206,7 +206,7 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
     double saldo_parziale = 0.0;
     string dip = dtip;
     string dfp = dtfp;
-    for (count = 0; re.Read() && count < 250; count++) {
+    for (count = 0; count < 250 && re.Read(); count++) {
         if (count == 0 && !re.IsDBNull(1)) dip = re.GetDateTime(1).ToString("dd/MM/yyyy");
         if (!re.IsDBNull(1)) dfp = re.GetDateTime(1).ToString("dd/MM/yyyy");
         xml += "<r k='"+re.GetInt32(0)+"'>";
@@ -223,11 +223,12 @@ private static bool exec_movs(IDbConnection conn, CoWebContext cxt) {
         xml += "</r>";
     }
     xml += "</tbldata>";
+    bool segue = count >= 250 && re.Read();
     re.Close();
     cmd.Parameters.Clear();
     if (dtip.Length != 10) cxt.Write("dtip", dip);
     if (dtfp.Length != 10) cxt.Write("dtfp", dfp);
-    cxt.Write("contesto", count + " movimenti " + (post_filter_conto ? "("+qbe_conto+") " : "") + (post_filter_fl_ok ? "da controllare " : "") + "trovati" + (count >= 250 ? " (segue...)" : ""));
+    cxt.Write("contesto", count + " movimenti " + (post_filter_conto ? "("+qbe_conto+") " : "") + (post_filter_fl_ok ? "da controllare " : "") + "trovati" + (segue ? " (segue...)" : ""));
     cxt.Write("saldo_parziale", saldo_parziale.ToString());
     cxt.Write("xml_tbldata", xml);
     if (qbe_saldo.Length > 0) {
@@ -389,7 +390,7 @@ private static bool exec_rap(IDbConnection conn, CoWebContext cxt) {
     cxt.Write("page", "Rapporti contabili");
     xml = "\n<SELECT name ='dom' onchange='fSubmit(frm,\"acm\",\"rap\")'>\n";
     xml += CoDb.MakeOptionList(conn, "select id_dom, ds_dom from ts_dom order by 2", dom, true);
-    xml += "\n<SELECT>\n";
+    xml += "\n</SELECT>\n";
     cxt.Write("elenco", "Elenco dei rapporti contabili in " + xml);
     cxt.Write("template", "acm\\acmtbledit_auto.aspx");
     return true;
@@ -518,7 +519,7 @@ private static bool exec_uterap(IDbConnection conn, CoWebContext cxt) {
     cxt.Write("page", "Utenti / Rapporti");
     xml = "\n<SELECT name ='dom' onchange='fSubmit(frm,\"acm\",\"uterap\")'>\n";
     xml += CoDb.MakeOptionList(conn, "select id_dom, ds_dom from ts_dom order by 2", dom, true);
-    xml += "\n<SELECT>\n";
+    xml += "\n</SELECT>\n";
     cxt.Write("elenco", "Associazioni Utenti-Rapporti in " + xml);
     cxt.Write("template", "acm\\acmtbledit_auto.aspx");
     return true;

@@ -481,7 +481,7 @@ namespace IxroVio
        cxt.Write("page","Utenti");
        String SelectDom= "\n<SELECT name ='dom' onchange='fSubmit(frm,\"cfg\",\"ute\")'>\n";
        SelectDom+=CoDb.MakeOptionList(conn,"select id_dom, ds_dom from ts_dom order by 2",id_dom,true);
-       SelectDom+=   "\n<SELECT>\n";
+       SelectDom+=   "\n</SELECT>\n";
        cxt.Write("elenco","Elenco degli utenti in "+SelectDom);
        cxt.Write("template","cfg\\cfgtbledit_auto.aspx");
        return true;}
@@ -620,7 +620,7 @@ namespace IxroVio
        cxt.Write("page","Unità Operative");
        String SelectDom= "\n<SELECT name ='dom' onchange='fSubmit(frm,\"cfg\",\"unt\")'>\n";
        SelectDom+=CoDb.MakeOptionList(conn,"select id_dom, ds_dom from ts_dom order by 2",id_dom,true);
-       SelectDom+=   "\n<SELECT>\n";
+       SelectDom+=   "\n</SELECT>\n";
        cxt.Write("elenco","Elenco delle unità operative in "+SelectDom);
        cxt.Write("template","cfg\\cfgtbledit_auto.aspx");
        return true;}
@@ -721,7 +721,7 @@ namespace IxroVio
        cxt.Write("page","Risorse Erogatrici");
        String SelectDom= "\n<SELECT name ='dom' onchange='fSubmit(frm,\"cfg\",\"ris\")'>\n";
        SelectDom+=CoDb.MakeOptionList(conn,"select id_dom, ds_dom from ts_dom order by 2",id_dom,true);
-       SelectDom+=   "\n<SELECT>\n";
+       SelectDom+=   "\n</SELECT>\n";
        cxt.Write("elenco","Elenco delle risorse erogatrici in "+SelectDom);
        cxt.Write("template","cfg\\cfgtbledit_auto.aspx");
        return true;}
@@ -826,7 +826,7 @@ namespace IxroVio
        cxt.Write("page","Unità / Risorse");
        String SelectDom= "\n<SELECT name ='dom' onchange='fSubmit(frm,\"cfg\",\"untris\")'>\n";
        SelectDom+=CoDb.MakeOptionList(conn,"select id_dom, ds_dom from ts_dom order by 2",id_dom,true);
-       SelectDom+=   "\n<SELECT>\n";
+       SelectDom+=   "\n</SELECT>\n";
        cxt.Write("elenco","Associazioni Unità-Risorse in "+SelectDom);
        cxt.Write("template","cfg\\cfgtbledit_auto.aspx");
        return true;}
@@ -931,7 +931,7 @@ namespace IxroVio
        cxt.Write("page","Utenti / Risorse");
        String SelectDom= "\n<SELECT name ='dom' onchange='fSubmit(frm,\"cfg\",\"uteris\")'>\n";
        SelectDom+=CoDb.MakeOptionList(conn,"select id_dom, ds_dom from ts_dom order by 2",id_dom,true);
-       SelectDom+=   "\n<SELECT>\n";
+       SelectDom+=   "\n</SELECT>\n";
        cxt.Write("elenco","Associazioni Utenti-Risorse in "+SelectDom);
        cxt.Write("template","cfg\\cfgtbledit_auto.aspx");
        return true;}
@@ -1036,7 +1036,7 @@ namespace IxroVio
        cxt.Write("page","Utenti / Unità");
        String SelectDom= "\n<SELECT name ='dom' onchange='fSubmit(frm,\"cfg\",\"uteunt\")'>\n";
        SelectDom+=CoDb.MakeOptionList(conn,"select id_dom, ds_dom from ts_dom order by 2",id_dom,true);
-       SelectDom+=   "\n<SELECT>\n";
+       SelectDom+=   "\n</SELECT>\n";
        cxt.Write("elenco","Associazioni Utenti-Unità in "+SelectDom);
        cxt.Write("template","cfg\\cfgtbledit_auto.aspx");
        return true;}

@@ -142,10 +142,10 @@ namespace IxroVio
 				try
 				{
 					file.Delete();
+					cnt++;
 				}
 				catch( Exception ex )
 				{	CoDb.WriteLog( conn, cxt, "Errore ["+ex.Message+"] durante la cancellazione del file: "+file.Name, CoDb.MSG_TYPE.EXCEPTION );		}
-				cnt++;
 			}
 			return cnt;		// ***RETURN-COUNTER***
 		}	// *** END: delete_all_files
@@ -325,6 +325,7 @@ namespace IxroVio
 				}
 				else
 				{	// NOT EXISTENT
+					reader.Close();
 					cxt.ErrorDefault("Il Tipo di Documento specificato non esiste");
 					return false;	// ***ERROR-RETURN
 				}
@@ -457,6 +458,7 @@ namespace IxroVio
 				}
 				else
 				{	// NOT EXISTENT
+					reader.Close();
 					cxt.ErrorDefault("Il Modulo di Visualizzazione specificato non esiste");
 					return false;	// ***ERROR-RETURN
 				}
@@ -566,6 +568,7 @@ namespace IxroVio
 				reader = cmd.ExecuteReader();
 				if( !reader.Read() )
 				{
+					reader.Close();
 					cxt.ErrorDefault("Erogazione specificata inesistente o annullata!");
 					return false;	// ***ERROR-RETURN
 				}
@@ -574,7 +577,10 @@ namespace IxroVio
 					id_ana = (reader.IsDBNull(0)? 0 : reader.GetInt32(0));
 					id_unt = (reader.IsDBNull(1)? 0 : reader.GetInt32(1));
 					if( !check_op( conn, cxt, "edit_doc_from_unt", id_unt ) )
+					{
+						reader.Close();
 						return false;	// ***ERROR-RETURN
+					}
 					int id_ris = (reader.IsDBNull(2)? 0 : reader.GetInt32(2));
 					int id_att = (reader.IsDBNull(3)? 0 : reader.GetInt32(3));
 					int id_ctr = (reader.IsDBNull(4)? 0 : reader.GetInt32(4));
@@ -623,6 +629,7 @@ namespace IxroVio
 				reader = cmd.ExecuteReader();
 				if( !reader.Read() )
 				{
+					reader.Close();
 					cxt.ErrorDefault("Il Codice del Documento specificato non e' valido");
 					return false;	// ***ERROR-RETURN
 				}
@@ -643,6 +650,7 @@ namespace IxroVio
 			reader = cmd.ExecuteReader();
 			if( !reader.Read() )
 			{
+				reader.Close();
 				cxt.ErrorDefault("Il Tipo di Documento selezionato e' inesistente");
 				return false;	// ***ERROR-RETURN
 			}
@@ -679,6 +687,7 @@ namespace IxroVio
 			reader = cmd.ExecuteReader();
 			if( !reader.Read() )
 			{
+				reader.Close();
 				cxt.ErrorDefault("Anagrafe non trovata!");
 				return false;	// ***ERROR-RETURN
 			}
@@ -912,14 +921,20 @@ namespace IxroVio
 					cmd.CommandText = "DELETE FROM td_docerz WHERE id_doc="+id_doc;
 					try {
 						cmd.ExecuteNonQuery();
-					} catch( System.Exception ) {}
+					} catch( System.Exception ex ) {
+						cxt.ErrorDefault("Errore durante la cancellazione dei collegamenti del documento: "+ex.Message);
+						return false;	// ***ERROR-RETURN
+					}
 				}
 				if( id_fas > 0 )
 				{
 					cmd.CommandText = "DELETE FROM td_docfas WHERE id_doc="+id_doc;
 					try {
 						cmd.ExecuteNonQuery();
-					} catch( System.Exception ) {}
+					} catch( System.Exception ex ) {
+						cxt.ErrorDefault("Errore durante la cancellazione dei collegamenti del documento: "+ex.Message);
+						return false;	// ***ERROR-RETURN
+					}
 				}
 				// make sure there's no doc header ...
 				cmd.CommandText = "DELETE FROM td_doc WHERE id_doc="+id_doc;

@@ -167,7 +167,7 @@ private static bool exec_ioop_management(IDbConnection conn, CoWebContext cxt) {
       }
       else if(op=="insert" && id_ioop==0) {
          q1="id_ioop"; q2="?";
-         id_ioop=CoDb.GetANumber(conn,"SELECT MAX(id_ioop) FROM tx_ioop")+1;
+         id_ioop=CoDb.NewId(conn,"SELECT MAX(id_ioop) FROM tx_ioop");
          CoDb.AddParam(cmd,"?",id_ioop);
          if(ds_ioop.Length>0) { q1+=",ds_ioop"; q2+=",?"; CoDb.AddParam(cmd,"?",ds_ioop); }
          if(id_unt>0) { q1+=",id_unt"; q2+=","+id_unt; }
