@@ -66,6 +66,17 @@ namespace IxroVio.Tests
 		}
 
 		[Fact]
+		public void Rap_And_Movs_GiveRowsInsertedTogetherIdsOfTheirOwn()
+		{
+			int before = Web.Number("SELECT count(*) FROM tc_rap");
+			Web.Together(6, (user, i) => user.Post("acm", "rap", Web.Edit("insert", "", "ID_RAP=0", "DS_RAP=Insieme", "CD_RAP=C" + i)));
+			Assert.Equal(before + 6, Web.Number("SELECT count(*) FROM tc_rap"));
+			int rap = NewAccount(new Web(), "Conto insieme");
+			Web.Together(6, (user, i) => user.Post("acm", "movs", "rap=" + rap, Mov("insert", "", "10/03/2026", "1", "Insieme")));
+			Assert.Equal(6, Web.Number("SELECT count(*) FROM tc_mov WHERE id_rap=" + rap));
+		}
+
+		[Fact]
 		public void Movs_SaysMoreFollowOnlyPastThe250Shown()
 		{
 			Web web = new Web();

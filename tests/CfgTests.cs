@@ -106,6 +106,16 @@ namespace IxroVio.Tests
 		}
 
 		[Fact]
+		public void Unt_And_Ris_GiveRowsInsertedTogetherIdsOfTheirOwn()
+		{
+			int unt = Web.Number("SELECT count(*) FROM ts_unt"), ris = Web.Number("SELECT count(*) FROM ts_ris");
+			Web.Together(6, (user, i) => user.Post("cfg", "unt", Web.Edit("insert", "", "ID_UNT=0", "DS_UNT=Insieme", "CD_UNT=INS", "TG_TPUNT=AMB", "ID_GER=1", "IND=", "TEL=", "EM=")));
+			Web.Together(6, (user, i) => user.Post("cfg", "ris", Web.Edit("insert", "", "ID_RIS=0", "DS_RIS=Insieme", "CD_RIS=INS")));
+			Assert.Equal(unt + 6, Web.Number("SELECT count(*) FROM ts_unt"));
+			Assert.Equal(ris + 6, Web.Number("SELECT count(*) FROM ts_ris"));
+		}
+
+		[Fact]
 		public void Untris_Uteris_Uteunt_ManageTheAssociations()
 		{
 			Web web = new Web();

@@ -51,6 +51,21 @@ namespace IxroVio.Tests
 		}
 
 		[Fact]
+		public void Types_And_Documents_SavedTogether_GetIdsOfTheirOwn()
+		{
+			int tmplt = Web.Number("SELECT count(*) FROM td_tmplt"), tpdoc = Web.Number("SELECT count(*) FROM td_tpdoc");
+			Web.Together(6, (user, i) => NewType(user, "Insieme"));
+			Assert.Equal(tmplt + 6, Web.Number("SELECT count(*) FROM td_tmplt"));
+			Assert.Equal(tpdoc + 6, Web.Number("SELECT count(*) FROM td_tpdoc"));
+			Web web = new Web();
+			web.Post("fas", "save", "id_ana=" + web.NewPatient("INSIEME"));
+			int fas = Web.Number("SELECT MAX(id_fas) FROM td_fas"), type = NewType(web, "Referto");
+			Web.Together(6, (user, i) => user.Post("doc", "save", "id_fas=" + fas, "id_tpdoc=" + type, "ds_doc=Insieme", "dt_doc=05/06/2026", "tm_doc=10:30",
+				"xml=<doc><contenuto><oggetto>Insieme</oggetto></contenuto></doc>"));
+			Assert.Equal(6, Web.Number("SELECT count(*) FROM td_docfas WHERE id_fas=" + fas));
+		}
+
+		[Fact]
 		public void Tmplt_SavesATemplateAndOnlyAnAdministratorChangesAGlobalOne()
 		{
 			Web web = new Web();

@@ -311,7 +311,7 @@ private static bool post_mov(IDbConnection conn, CoWebContext cxt, IDbCommand cm
         cmd.CommandText = "DELETE FROM tc_mov WHERE id_rap="+rap+" and id_mov="+id_mov;
         cxt.Write("info", "Cancellazione effettuata!");
     } else if (op == "insert" && id_mov == 0) {
-        id_mov = CoDb.GetANumber(conn, "SELECT MAX(id_mov) FROM tc_mov WHERE id_rap="+rap) + 1;
+        id_mov = CoDb.NewId(conn, "SELECT MAX(id_mov) FROM tc_mov WHERE id_rap="+rap);
         cmd.CommandText = "INSERT INTO tc_mov (id_rap, id_mov, dt_ope, dt_val, importo, conto, rif, des, fl_ok)";
         cmd.CommandText += " VALUES ("+rap+","+id_mov+",?,?,?,?,?,?,?)";
         CoDb.AddParamDate(cxt, cmd, "?", dt_ope);
@@ -433,7 +433,7 @@ private static bool post_rap(IDbConnection conn, CoWebContext cxt, IDbCommand cm
         cmd.CommandText = "DELETE FROM tc_rap WHERE id_rap="+id_rap;
         cxt.Write("info", "Cancellazione effettuata!");
     } else if (op == "insert" && id_rap == 0) {
-        id_rap = CoDb.GetANumber(conn, "SELECT MAX(id_rap) FROM tc_rap") + 1;
+        id_rap = CoDb.NewId(conn, "SELECT MAX(id_rap) FROM tc_rap");
         cmd.CommandText = "INSERT INTO tc_rap (id_rap, ds_rap, cd_rap, id_dom) VALUES (?,?,?,?)";
         CoDb.AddParam(cmd, "?", id_rap);
         CoDb.AddParam(cmd, "?", ds_rap);

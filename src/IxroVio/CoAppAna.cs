@@ -43,7 +43,7 @@ namespace IxroVio
 		  int ret = CoDb.GetANumber(conn,_sql) ;
 	          if (ret==0)
 	          {
-		    ret=CoDb.GetANumber(conn, "SELECT max(id_ctt) FROM tp_ctt")+1;
+		    ret=CoDb.NewId(conn, "SELECT max(id_ctt) FROM tp_ctt");
 		    IDbCommand _cmd = conn.CreateCommand();
 		    _sql = "INSERT INTO tp_ctt ( id_ctt, dt_inizio, id_ana, id_ute, dt_reg )" +
 		      " VALUES ("+ret+",?,"+id_ana+","+cxt.uid+",?)";

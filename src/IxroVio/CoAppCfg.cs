@@ -133,7 +133,7 @@ namespace IxroVio
          {SqlCmd.CommandText = "DELETE FROM tp_erb WHERE id_erb="+k_erb;
           cxt.Write("info","Cancellazione effettuata!");
          }else if(operation=="insert" && k_erb==0 && id_att>0)
-         {k_erb=CoDb.GetANumber(conn,"SELECT MAX(id_erb) FROM tp_erb")+1;
+         {k_erb=CoDb.NewId(conn,"SELECT MAX(id_erb) FROM tp_erb");
           SqlCmd.CommandText = "INSERT INTO tp_erb";
           SqlCmd.CommandText+=" (id_erb,id_att,id_unt,id_ris"+(tpctr.Length>0 ? ",tg_tpctr" :"")+",id_broker,durata,attesa) VALUES";
           SqlCmd.CommandText+=" ("+k_erb+","+id_att+","+id_unt+","+id_ris+(tpctr.Length>0? ",?":"")+","+id_broker+","+val+","+wtm+")";
@@ -247,7 +247,7 @@ namespace IxroVio
          {SqlCmd.CommandText = "DELETE FROM td_dcb WHERE id_dcb="+k_dcb_new;
           cxt.Write("info","Cancellazione effettuata!");
          }else if(operation=="insert" && k_dcb_new ==0 && k_tpd_new>0)
-         {k_dcb_new = CoDb.GetANumber(conn,"SELECT MAX(id_dcb) FROM td_dcb")+1;
+         {k_dcb_new = CoDb.NewId(conn,"SELECT MAX(id_dcb) FROM td_dcb");
           SqlCmd.CommandText = "INSERT INTO td_dcb";
           SqlCmd.CommandText+=" (id_dcb,id_unt,id_tpdoc"+(cmp_att_new.Length>0 ? ",id_att" :"")+") VALUES";
           SqlCmd.CommandText+=" ("+k_dcb_new+","+id_unt+","+k_tpd_new+(cmp_att_new.Length>0? ",?":"")+")";
@@ -436,7 +436,7 @@ namespace IxroVio
          {SqlCmd.CommandText = "DELETE FROM ts_ute WHERE id_ute="+id_ute_new;
           cxt.Write("info","Cancellazione effettuata!");
          }else if(operation=="insert" && id_ute_new==0 && id_ana_new>0)
-         {id_ute_new=CoDb.GetANumber(conn,"SELECT MAX(id_ute) FROM ts_ute")+1;
+         {id_ute_new=CoDb.NewId(conn,"SELECT MAX(id_ute) FROM ts_ute");
           SqlCmd.CommandText = "INSERT INTO ts_ute (id_ute, id_ana, id_dom, nota, dt_inizio)";
           SqlCmd.CommandText+=" VALUES ("+id_ute_new+","+id_ana_new+","+id_dom+",?,?)";
           CoDb.AddParam(SqlCmd,"?",nota);
@@ -555,7 +555,7 @@ namespace IxroVio
           cxt.Write("info","Cancellazione effettuata!");
          }
          else if(operation=="insert" && id_unt_new==0)
-         {id_unt_new=CoDb.GetANumber(conn,"SELECT MAX(id_unt) FROM ts_unt")+1;
+         {id_unt_new=CoDb.NewId(conn,"SELECT MAX(id_unt) FROM ts_unt");
           SqlCmd.CommandText = "INSERT INTO ts_unt (id_unt, ds_unt, cd_unt, tg_tpunt, id_dom, "
           +(id_ger>0 ? "id_ger," :"")+" indirizzo, telefono, email, dt_inizio)";
           SqlCmd.CommandText+=" VALUES ("+id_unt_new+",?,?,?,"+id_dom+(id_ger>0? ("," +id_ger): "")+",?,?,?,?)";
@@ -675,7 +675,7 @@ namespace IxroVio
           cxt.Write("info","Cancellazione effettuata!");
          }
          else if(operation=="insert" && id_ris_new==0)
-         {id_ris_new=CoDb.GetANumber(conn,"SELECT MAX(id_ris) FROM ts_ris")+1;
+         {id_ris_new=CoDb.NewId(conn,"SELECT MAX(id_ris) FROM ts_ris");
           SqlCmd.CommandText = "INSERT INTO ts_ris (id_ris, ds_ris, cd_ris, id_dom, dt_inizio)";
           SqlCmd.CommandText+=" VALUES ("+id_ris_new+",?,?,"+id_dom+",?)";
           CoDb.AddParam(SqlCmd,"?",ds_ris);

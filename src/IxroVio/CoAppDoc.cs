@@ -276,7 +276,7 @@ namespace IxroVio
 			string xml = cxt.Read("xml");
 			if( id_tpdoc==0 && ds_tpdoc.Length>0 && id_tmplt>0 && xml.Length>0 )
 			{	// *** Save a new TD_TPDOC input form ***
-				id_tpdoc = CoDb.GetANumber(conn,"SELECT MAX(id_tpdoc) FROM td_tpdoc")+1;
+				id_tpdoc = CoDb.NewId(conn,"SELECT MAX(id_tpdoc) FROM td_tpdoc");
 				sqlstr  = "INSERT INTO td_tpdoc (id_tpdoc, ds_tpdoc, id_dom, xml_tpdoc, id_tmplt)";
 				sqlstr += " VALUES ("+id_tpdoc+",?, "+cxt.dom+",?,"+id_tmplt+")";
 				cmd = conn.CreateCommand();
@@ -413,8 +413,7 @@ namespace IxroVio
 			string xml = cxt.Read("xml");
 			if( id_tmplt==0 && ds_tmplt.Length>0 && xml.Length>0 )
 			{	// *** Save a new TD_TMPLT input form ***
-				id_tmplt = CoDb.GetANumber(conn,"SELECT MAX(id_tmplt) FROM td_tmplt");
-				id_tmplt = id_tmplt+1;
+				id_tmplt = CoDb.NewId(conn,"SELECT MAX(id_tmplt) FROM td_tmplt");
 				sqlstr  = "INSERT INTO td_tmplt (id_tmplt, ds_tmplt, id_dom, xml_tmplt)";
 				sqlstr += " VALUES ("+id_tmplt+",?,"+cxt.dom+",?)";
 				cmd = conn.CreateCommand();
@@ -758,7 +757,7 @@ namespace IxroVio
 			bool update = (id_doc>0);
 			if( !update )
 			{
-				id_doc = CoDb.GetANumber(conn,"SELECT max(id_doc) FROM td_doc") + 1;
+				id_doc = CoDb.NewId(conn,"SELECT max(id_doc) FROM td_doc");
 				cxt.Write( "id_doc",id_doc );
 			}
 			else
